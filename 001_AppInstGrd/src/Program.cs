@@ -40,7 +40,7 @@ namespace AppInstGrd
                 appLog2.WriteEntry("AppInstallGuard: App installations already allowed", EventLogEntryType.Warning, 3);
                 Environment.Exit(3);
             }
-            else if ((status == 2) && (reqChxx.ToLower() == "allow"))
+            else if ((status == 2 || status == 1) && (reqChxx.ToLower() == "allow"))
             {
                 if (setDisableMSIVal(0))
                     Environment.Exit(0);
@@ -49,9 +49,8 @@ namespace AppInstGrd
             }
             else if ((status == 0) && (reqChxx.ToLower() == "disallow"))
             {
-                // A successful disallow exits with 1, not 0.
                 if (setDisableMSIVal(2))
-                    Environment.Exit(1);
+                    Environment.Exit(0);
                 else
                     Environment.Exit(4);
             }

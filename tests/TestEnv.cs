@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.Win32;
+
+namespace SecureLockdown.Tests
+{
+	/// <summary>Shared test helpers: the build output folder, programs run under mono.</summary>
+	static class TestEnv
+	{
+		public static string BinDir
+		{
+			get { return AppDomain.CurrentDomain.BaseDirectory; }
+		}
+
+		/// <summary>Runs one of the product's programs from the test output folder as its user would: mono Program.exe args.</summary>
+		public static ProgramRun RunProgram(string exeName, string arguments, int timeoutMs = 60000)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(BinDir, exeName) + "\" " + arguments);
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
+			info.WorkingDirectory = BinDir;
+			using (Process process = Process.Start(info))
+			{
+				var stdout = process.StandardOutput.ReadToEndAsync();
+				var stderr = process.StandardError.ReadToEndAsync();
+				if (!process.WaitForExit(timeoutMs))
+				{
+					process.Kill();
+					throw new TimeoutException(exeName + " " + arguments + " did not end");
+				}
+				return new ProgramRun { ExitCode = process.ExitCode, Output = stdout.Result + stderr.Result };
+			}
+		}
+	}
+
+	class ProgramRun
+	{
+		public int ExitCode;
+		public string Output;
+	}
+
+	/// <summary>
+	/// Saves a registry key (values and subkeys) when made and puts it back when disposed, removing
+	/// it when it did not exist: registry state is global under Mono.
+	/// </summary>
+	sealed class RegistrySnapshot : IDisposable
+	{
+		readonly RegistryKey _Root;
+		readonly string _Path;
+		readonly Node _Saved;
+
+		class Node
+		{
+			public Dictionary<string, Tuple<object, RegistryValueKind>> Values = new Dictionary<string, Tuple<object, RegistryValueKind>>();
+			public Dictionary<string, Node> SubKeys = new Dictionary<string, Node>();
+		}
+
+		public RegistrySnapshot(RegistryKey root, string path)
+		{
+			_Root = root;
+			_Path = path;
+			using (RegistryKey key = root.OpenSubKey(path))
+				_Saved = key == null ? null : Save(key);
+		}
+
+		static Node Save(RegistryKey key)
+		{
+			Node node = new Node();
+			foreach (string name in key.GetValueNames())
+				node.Values[name] = Tuple.Create(key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames), key.GetValueKind(name));
+			foreach (string name in key.GetSubKeyNames())
+				using (RegistryKey sub = key.OpenSubKey(name))
+					node.SubKeys[name] = Save(sub);
+			return node;
+		}
+
+		static void Restore(RegistryKey key, Node node)
+		{
+			foreach (var value in node.Values)
+				key.SetValue(value.Key, value.Value.Item1, value.Value.Item2);
+			foreach (var sub in node.SubKeys)
+				using (RegistryKey subKey = key.CreateSubKey(sub.Key))
+					Restore(subKey, sub.Value);
+		}
+
+		public void Dispose()
+		{
+			_Root.DeleteSubKeyTree(_Path, false);
+			if (_Saved != null)
+				using (RegistryKey key = _Root.CreateSubKey(_Path))
+					Restore(key, _Saved);
+		}
+	}
+}
