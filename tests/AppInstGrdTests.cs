@@ -1,4 +1,5 @@
-using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using Microsoft.Win32;
 using Xunit;
 
@@ -11,6 +12,13 @@ namespace SecureLockdown.Tests
 
 		static int Run(object disableMSI, string argument)
 		{
+			string ignored;
+			return Run(disableMSI, argument, out ignored);
+		}
+
+		/// <param name="logged">The entries written to the Application event log, as Mono's local log keeps them.</param>
+		static int Run(object disableMSI, string argument, out string logged)
+		{
 			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstallerKey))
 			{
 				if (disableMSI == null)
@@ -18,7 +26,19 @@ namespace SecureLockdown.Tests
 				else
 					key.SetValue("DisableMSI", disableMSI);
 			}
-			return TestEnv.RunProgram("AppInstGrd.exe", argument).ExitCode;
+			string eventLogDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			try
+			{
+				int exitCode = TestEnv.RunProgram("AppInstGrd.exe", argument, eventLogDir: eventLogDir).ExitCode;
+				string application = Path.Combine(eventLogDir, "Application");
+				logged = Directory.Exists(application) ? string.Concat(Directory.GetFiles(application).Select(File.ReadAllText)) : "";
+				return exitCode;
+			}
+			finally
+			{
+				if (Directory.Exists(eventLogDir))
+					Directory.Delete(eventLogDir, true);
+			}
 		}
 
 		static object DisableMSI()
@@ -28,20 +48,29 @@ namespace SecureLockdown.Tests
 		}
 
 		[Theory]
-		[InlineData("disallow", 0, 0, 2)]
-		[InlineData("disallow", 1, 2, 1)]
-		[InlineData("disallow", 2, 2, 2)]
-		[InlineData("allow", 2, 0, 0)]
-		[InlineData("allow", 1, 0, 0)]
-		[InlineData("allow", 0, 3, 0)]
-		[InlineData("", 0, 3, 0)]
-		[InlineData("remove", 2, 5, 2)]
-		public void ExitCodeAndPolicyFollowTheHeader(string argument, int before, int exitCode, int after)
+		[InlineData("disallow", 0, 0, 2, "")]
+		[InlineData("disallow", 1, 2, 1, "App installations already disallowed")]
+		[InlineData("disallow", 2, 2, 2, "App installations already disallowed")]
+		[InlineData("allow", 2, 0, 0, "")]
+		[InlineData("allow", 1, 0, 0, "")]
+		[InlineData("allow", 0, 3, 0, "App installations already allowed")]
+		[InlineData("", 0, 3, 0, "App installations already allowed")]
+		[InlineData("remove", 2, 5, 2, "Invalid argument specified")]
+		public void ExitCodeAndPolicyFollowTheHeader(string argument, int before, int exitCode, int after, string warning)
 		{
 			using (new RegistrySnapshot(Registry.LocalMachine, InstallerKey))
 			{
-				Assert.Equal(exitCode, Run(before, argument));
+				string logged;
+				Assert.Equal(exitCode, Run(before, argument, out logged));
 				Assert.Equal(after, DisableMSI());
+				if (warning == "")
+					Assert.Equal("", logged);
+				else
+				{
+					Assert.Contains("InstanceID: " + exitCode, logged);
+					Assert.Contains("Source: Secure Lockdown", logged);
+					Assert.Contains("AppInstallGuard: " + warning, logged);
+				}
 			}
 		}
 

@@ -15,10 +15,13 @@ namespace SecureLockdown.Tests
 		}
 
 		/// <summary>Runs one of the product's programs from the test output folder as its user would: mono Program.exe args.</summary>
-		public static ProgramRun RunProgram(string exeName, string arguments, int timeoutMs = 60000)
+		/// <param name="eventLogDir">Where Mono's local event log writes the program's entries; none when null.</param>
+		public static ProgramRun RunProgram(string exeName, string arguments, int timeoutMs = 60000, string eventLogDir = null)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(BinDir, exeName) + "\" " + arguments);
 			info.UseShellExecute = false;
+			if (eventLogDir != null)
+				info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + eventLogDir;
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
 			info.WorkingDirectory = BinDir;
