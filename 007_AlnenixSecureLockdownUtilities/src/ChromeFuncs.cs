@@ -121,7 +121,7 @@ namespace Alnenix.SecureLockdown.Utilities
                     key3.SetValue("DisableSafeBrowsingProceedAnyway", 1, RegistryValueKind.DWord);
                 }
                 if (General.GetRegVal<bool>(keyTemp, "NoSavePasswords"))
-                    key3.SetValue("PasswordManagerEnabled", 1, RegistryValueKind.DWord);
+                    key3.SetValue("PasswordManagerEnabled", 0, RegistryValueKind.DWord);
                 if (General.GetRegVal<bool>(keyTemp, "NoChromeLogin"))
                     key3.SetValue("SigninAllowed", 0, RegistryValueKind.DWord);
                 if (General.GetRegVal<bool>(keyTemp, "NoAutoFill"))
@@ -287,6 +287,7 @@ namespace Alnenix.SecureLockdown.Utilities
                 key3.DeleteValue("AutoFillEnabled", false);
                 key3.DeleteValue("HideWebStoreIcon", false);
                 key3.DeleteValue("SavingBrowserHistoryDisabled", false);
+                key3.DeleteValue("ForceEphemeralProfiles", false);
                 key3.DeleteValue("DefaultSearchProviderEnabled", false);
 
 
@@ -375,7 +376,7 @@ namespace Alnenix.SecureLockdown.Utilities
                     file.SetDWORDValue(keyTemp2, "DisableSafeBrowsingProceedAnyway", 1);
                 }
                 if (General.GetRegVal<bool>(keyTemp, "NoSavePasswords"))
-                    file.SetDWORDValue(keyTemp2, "PasswordManagerEnabled", 1);
+                    file.SetDWORDValue(keyTemp2, "PasswordManagerEnabled", 0);
                 if (General.GetRegVal<bool>(keyTemp, "NoChromeLogin"))
                     file.SetDWORDValue(keyTemp2, "SigninAllowed", 0);
                 if (General.GetRegVal<bool>(keyTemp, "NoAutoFill"))
@@ -906,9 +907,9 @@ namespace Alnenix.SecureLockdown.Utilities
             if (General.IsHKCURegkeyExist(winErrReportPath))
             {
                 RegistryKey winErrReportKey = Registry.CurrentUser.CreateSubKey(winErrReportPath);
-                // Marks the last run as not clean in the stability metrics, but only when that key
+                // Marks the last run as clean in the stability metrics, but only when that key
                 // already exists.
-                winErrReportKey.SetValue("user_experience_metrics.stability.exited_cleanly", 0, RegistryValueKind.DWord);
+                winErrReportKey.SetValue("user_experience_metrics.stability.exited_cleanly", 1, RegistryValueKind.DWord);
                 winErrReportKey.Close();
             }
 
