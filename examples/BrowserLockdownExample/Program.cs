@@ -22,6 +22,7 @@ namespace BrowserLockdownExample
             string userPol = Path.Combine(folder, ConfigurationManager.AppSettings["UserPolicyFile"]);
             string machinePol = Path.Combine(folder, ConfigurationManager.AppSettings["MachinePolicyFile"]);
             string appKey = @"Software\Alnenix\" + SecureLockdownUtils.GetEdition();
+            bool appKeyExisted = General.IsHKCURegkeyExist(appKey);
             Console.WriteLine("Edition: " + SecureLockdownUtils.GetEdition());
 
             // The options as the application saves them: the policy file paths, two restrictions
@@ -76,6 +77,11 @@ namespace BrowserLockdownExample
             Console.WriteLine("  " + left);
 
             // The options the example saved go again.
+            if (!appKeyExisted)
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(appKey, false);
+                return;
+            }
             Registry.CurrentUser.DeleteSubKeyTree(appKey + @"\ChromeLockdownOpts", false);
             Registry.CurrentUser.DeleteSubKeyTree(appKey + @"\EdgeLockdownOpts", false);
             using (RegistryKey app = Registry.CurrentUser.CreateSubKey(appKey))
