@@ -14,8 +14,8 @@ namespace Alnenix.LGP
     {
         public string KeyName { get; set; }
         public string ValueName { get; set; }
-        public RegistryValueKind Type { get; set; }
-        public byte[] Data { get; set; }
+        internal RegistryValueKind Type { get; set; }
+        internal byte[] Data { get; set; }
 
         public string StringValue
         {
