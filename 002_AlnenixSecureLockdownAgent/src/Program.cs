@@ -362,7 +362,7 @@ namespace Alnenix.SecureLockdown.Agent
         {
             InstanceState state = new InstanceState();
 
-            ApplicationState iState = (SecureLockdownUtils.IsRunning()) ? ApplicationState.Running : ApplicationState.Stopped;
+            ApplicationState iState = (SecureLockdownUtils.IsRunning()) ? ApplicationState.Running : ApplicationState.NotRunning;
             LockdownState lState = (SecureLockdownUtils.IsEnabled()) ? LockdownState.Enabled : LockdownState.Disabled;
             state.LockdownState = lState;
             state.ApplicationState = iState;

@@ -37,5 +37,7 @@ namespace Alnenix.SecureLockdown
         ChangePlayBoxPassword = 13,
 
         ApplyLatestSettings = 14,
+
+        UninstallKey = 15,
     }
 }

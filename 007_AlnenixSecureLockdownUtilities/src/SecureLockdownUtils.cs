@@ -32,6 +32,51 @@ namespace Alnenix.SecureLockdown.Utilities
 
         #region Secure Lockdown agent
 
+        /// <summary>
+        /// Lockdown is enabled when the edition's key holds the DWORD EnableLockdown = 1.
+        /// </summary>
+        public static bool IsEnabled()
+        {
+            return General.GetRegVal<int>(@"Software\Alnenix\" + GetEdition(), "EnableLockdown") == 1;
+        }
+
+        /// <summary>
+        /// The Secure Lockdown application runs in the current user's session.
+        /// </summary>
+        public static bool IsRunning()
+        {
+            return General.isProcessRunning("SecureLockdown.exe", true);
+        }
+
+        public static bool IsAlnenixPlayBox()
+        {
+            return General.IsHKCURegkeyExist(@"Software\Alnenix\" + GetEdition() + @"\PlayBoxOpts");
+        }
+
+        /// <summary>
+        /// Runs the scheduled task (named after the edition) that starts Secure Lockdown, through
+        /// schtasks; true when it ran.
+        /// </summary>
+        public static bool StartSLUsingTaskScheduler()
+        {
+            System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo("schtasks", "/run /tn \"" + GetEdition() + "\"");
+            info.UseShellExecute = false;
+            info.CreateNoWindow = true;
+            try
+            {
+                using (System.Diagnostics.Process schtasks = System.Diagnostics.Process.Start(info))
+                {
+                    schtasks.WaitForExit();
+                    return schtasks.ExitCode == 0;
+                }
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // schtasks was not found.
+                return false;
+            }
+        }
+
         #endregion
 
         #region Internet Explorer Lockdown
