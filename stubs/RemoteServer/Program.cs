@@ -91,9 +91,9 @@ namespace RemoteServer
         static int Main(string[] args)
         {
             int port = 8733;
-            for (int i = 0; i + 1 < args.Length; i += 2)
+            for (int i = 0; i < args.Length; i += 2)
             {
-                switch (args[i])
+                switch (i + 1 < args.Length ? args[i] : "")
                 {
                     case "-p": port = int.Parse(args[i + 1]); break;
                     case "-s": Settings = args[i + 1]; break;
