@@ -28,6 +28,7 @@ namespace SecureLockdown.Tests
 		[InlineData("", "Error: Argument -e is required.")]
 		[InlineData("-e Nope", "Error: Argument -e is required to be a vailid application name. Invalid (Nope)")]
 		[InlineData("-e SecureLockdown_v2", "Error: Application is not registered.")]
+		[InlineData("-e SecureLockdown_v2 -h", "Error: Application is not registered.")]
 		public void AgentStopsAtEachArgumentErrorAndAtTheLicenceGate(string arguments, string error)
 		{
 			Assert.Equal(error, TestEnv.RunProgram("AlnenixSecureLockdownAgent.exe", arguments).Output.Trim());
