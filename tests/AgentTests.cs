@@ -20,6 +20,15 @@ namespace SecureLockdown.Tests
 	/// </summary>
 	public class AgentTests
 	{
+		/// <summary>The remote server stand-in's address, on the port that tests/App.config names.</summary>
+		const string RemoteServer = "http://127.0.0.1:48002";
+
+		/// <summary>Starts the remote server stand-in (stubs/RemoteServer) with its commands, settings and version.</summary>
+		static StandInRun StartRemoteServer(string arguments)
+		{
+			return new StandInRun("RemoteServer.exe", "-p 48002 " + arguments, "listening on");
+		}
+
 		const string AppName = "SecureLockdown_v2";
 		const string AppKey = @"Software\Alnenix\" + AppName;
 		const string Token = "test-token";
@@ -37,7 +46,7 @@ namespace SecureLockdown.Tests
 		[Fact]
 		public void RemoteManagerTalksToTheRemoteServer()
 		{
-			using (RemoteServerRun server = new RemoteServerRun("-c 4 -c 7:secret"))
+			using (StandInRun server = StartRemoteServer("-c 4 -c 7:secret"))
 			{
 				InstanceState state = new InstanceState(ApplicationState.NotRunning, LockdownState.Enabled);
 				Assert.Equal(2, RemoteManager.SendDetails(Token, state, SettingsManager.GetInstanceInfo(AppName)).CommandCount);
@@ -132,7 +141,7 @@ namespace SecureLockdown.Tests
 		public void ApplyLatestSettingsComesFromTheSettingsService()
 		{
 			using (new RegistrySnapshot(Registry.CurrentUser, AppKey))
-			using (RemoteServerRun server = new RemoteServerRun("-s <Settings><NoDrives>7</NoDrives></Settings>"))
+			using (StandInRun server = StartRemoteServer("-s <Settings><NoDrives>7</NoDrives></Settings>"))
 			{
 				Assert.Equal(CommandOutcome.Success, Execute(CommandId.ApplyLatestSettings, "3").Outcome);
 				Assert.Equal(7, Setting("NoDrives"));
@@ -149,12 +158,12 @@ namespace SecureLockdown.Tests
 			string installer = Path.Combine(Path.GetTempPath(), LockdownApplications.GetUpdateFileName(AppName));
 			IWebProxy saved = WebRequest.DefaultWebProxy;
 			File.Delete(installer);
-			using (RemoteServerRun server = new RemoteServerRun("-v " + latest + " -f \"" + served + "\""))
+			using (StandInRun server = StartRemoteServer("-v " + latest + " -f \"" + served + "\""))
 			{
 				try
 				{
 					// The download address names the remote host: the stand-in answers it as the proxy.
-					WebRequest.DefaultWebProxy = new WebProxy(RemoteServerRun.Address, true);
+					WebRequest.DefaultWebProxy = new WebProxy(RemoteServer, true);
 					CommandResult result = Execute(CommandId.Update);
 					Assert.Equal(CommandOutcome.Success, result.Outcome);
 					Assert.Equal(downloads ? "Updating to version 2.1." : "Version 0.0.0.0 is the latest.", result.Message);
@@ -207,47 +216,6 @@ namespace SecureLockdown.Tests
 			Assert.Equal(Environment.OSVersion.Version.Major, info.OSVersion.Major);
 			Assert.Equal(AppName, info.Version.Name);
 			Assert.Equal(typeof(SettingsManager).Assembly.GetName().Version.ToString(), info.Version.ToString());
-		}
-	}
-
-	/// <summary>The remote server stand-in (stubs/RemoteServer) run on the port that tests/App.config names.</summary>
-	sealed class RemoteServerRun : IDisposable
-	{
-		public const string Address = "http://127.0.0.1:48002";
-		readonly Process _Process;
-		readonly StringBuilder _Output = new StringBuilder();
-
-		public RemoteServerRun(string arguments)
-		{
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnv.BinDir, "RemoteServer.exe") + "\" -p 48002 " + arguments);
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			info.RedirectStandardError = true;
-			_Process = Process.Start(info);
-			_Process.OutputDataReceived += (sender, e) => { lock (_Output) _Output.AppendLine(e.Data); };
-			_Process.ErrorDataReceived += (sender, e) => { lock (_Output) _Output.AppendLine(e.Data); };
-			_Process.BeginOutputReadLine();
-			_Process.BeginErrorReadLine();
-			WaitFor("listening on");
-		}
-
-		public string Output
-		{
-			get { lock (_Output) return _Output.ToString(); }
-		}
-
-		public void WaitFor(string text)
-		{
-			for (int i = 0; i < 300 && !Output.Contains(text); i++)
-				Thread.Sleep(100);
-			Assert.True(Output.Contains(text), "Remote server stand-in did not print \"" + text + "\":\n" + Output);
-		}
-
-		public void Dispose()
-		{
-			_Process.Kill();
-			_Process.WaitForExit();
-			_Process.Dispose();
 		}
 	}
 }

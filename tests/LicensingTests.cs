@@ -19,8 +19,7 @@ namespace SecureLockdown.Tests
 	/// <summary>The licence server stand-in (stubs/LicenceServer) on the port the test config points at, for one test class.</summary>
 	public sealed class LicenceServerFixture : IDisposable
 	{
-		readonly Process _Process;
-		readonly StringBuilder _Output = new StringBuilder();
+		readonly StandInRun _Server;
 
 		public LicenceServerFixture()
 		{
@@ -33,33 +32,18 @@ namespace SecureLockdown.Tests
 			configSystem.SetValue(null, testConfig);
 
 			int port = new Uri(ConfigurationManager.AppSettings["RegistrationServiceUrl"]).Port;
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnv.BinDir, "LicenceServer.exe") + "\" " + port);
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			_Process = Process.Start(info);
-			_Process.OutputDataReceived += (sender, e) => { lock (_Output) _Output.AppendLine(e.Data); };
-			_Process.BeginOutputReadLine();
-			WaitFor("listening on http://127.0.0.1:" + port);
+			_Server = new StandInRun("LicenceServer.exe", port.ToString(), "listening on http://127.0.0.1:" + port);
 		}
 
-		/// <summary>True once the stand-in has printed text (it prints each call it receives).</summary>
-		public bool WaitFor(string text)
+		/// <summary>Waits for the stand-in to print text (it prints each call it receives).</summary>
+		public void WaitFor(string text)
 		{
-			for (int i = 0; i < 100; i++)
-			{
-				lock (_Output)
-					if (_Output.ToString().Contains(text))
-						return true;
-				Thread.Sleep(100);
-			}
-			return false;
+			_Server.WaitFor(text);
 		}
 
 		public void Dispose()
 		{
-			_Process.Kill();
-			_Process.WaitForExit();
-			_Process.Dispose();
+			_Server.Dispose();
 		}
 	}
 
@@ -128,7 +112,7 @@ namespace SecureLockdown.Tests
 
 			Assert.True(refusal == ex.GetType(), ex.ToString());
 			Assert.Equal(prefix + "Licence server stand-in refuses " + operation, ex.Message);
-			Assert.True(_Server.WaitFor("SOAPAction: http://services.alnenix.com/" + operation));
+			_Server.WaitFor("SOAPAction: http://services.alnenix.com/" + operation);
 			AssertNotRegistered();
 		}
 

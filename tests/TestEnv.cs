@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -40,6 +42,49 @@ namespace SecureLockdown.Tests
 				}
 				return new ProgramRun { ExitCode = process.ExitCode, Output = stdout.Result + stderr.Result };
 			}
+		}
+	}
+
+	/// <summary>A stand-in from stubs/ (mono Name.exe args) running while the test needs it, its output kept.</summary>
+	sealed class StandInRun : IDisposable
+	{
+		readonly Process _Process;
+		readonly StringBuilder _Output = new StringBuilder();
+
+		/// <param name="ready">What the stand-in prints once it listens.</param>
+		public StandInRun(string exeName, string arguments, string ready)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnv.BinDir, exeName) + "\" " + arguments);
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
+			_Process = Process.Start(info);
+			_Process.OutputDataReceived += (sender, e) => { lock (_Output) _Output.AppendLine(e.Data); };
+			_Process.ErrorDataReceived += (sender, e) => { lock (_Output) _Output.AppendLine(e.Data); };
+			_Process.BeginOutputReadLine();
+			_Process.BeginErrorReadLine();
+			WaitFor(ready);
+		}
+
+		public string Output
+		{
+			get { lock (_Output) return _Output.ToString(); }
+		}
+
+		/// <summary>Waits up to 30 s for the stand-in to print the text (it prints each call it receives).</summary>
+		public void WaitFor(string text)
+		{
+			for (int i = 0; i < 300 && !Output.Contains(text); i++)
+				Thread.Sleep(100);
+			Assert.True(Output.Contains(text), _Process.StartInfo.Arguments + " did not print \"" + text + "\":\n" + Output);
+		}
+
+		public void Dispose()
+		{
+			if (!_Process.HasExited)
+				_Process.Kill();
+			_Process.WaitForExit();
+			_Process.Dispose();
 		}
 	}
 
