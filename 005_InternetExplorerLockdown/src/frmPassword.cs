@@ -120,9 +120,9 @@ namespace InternetExplorerLockdown
 
         private void frmPassword_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Without the right password the program ends here.
+            // Without the right password the program ends here, before the main window shows again.
             if (this.DialogResult != DialogResult.OK)
-                Application.Exit();
+                Environment.Exit(0);
         }
     }
 }

@@ -204,9 +204,10 @@ namespace InternetExplorerLockdown
 
         private void frmSplash_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // The licence check stays in force: unregistered, the program ends here.
+            // The licence check stays in force: unregistered, the program ends here, from inside
+            // the main window's Load.
             if (!RegistrationManager.GetCurrentRegistration(_AppName).IsRegistered())
-                Application.Exit();
+                Environment.Exit(0);
         }
     }
 }
