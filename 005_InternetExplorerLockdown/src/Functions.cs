@@ -161,10 +161,10 @@ namespace InternetExplorerLockdown
                     internetExplorerWinRestrictions.SetValue("NoToolbarCustomize", 1);
                     disableToolbarsMenu.SetValue("NoToolbarOptions", 1);
                     
-                    // NoBandCustomize is written only when the leading digit parsed from
-                    // IE_VersionNumber is above 8. A non-digit first character makes Convert throw
-                    // into the catch below.
-                    int result = Convert.ToInt32(frmMainWindow.IE_VersionNumber.Substring(0, 1));
+                    // NoBandCustomize is written only when the major version parsed from
+                    // IE_VersionNumber (the part before the first dot) is above 8. A non-numeric
+                    // major version makes Convert throw into the catch below.
+                    int result = Convert.ToInt32(frmMainWindow.IE_VersionNumber.Split('.')[0]);
                     bool bandsOpts = false;
                     bandsOpts = result <= 8;
                     if (bandsOpts == false)
@@ -365,7 +365,8 @@ namespace InternetExplorerLockdown
         public string GetCommonDocumentsFolder()
         {
             const int MyDocuments = 46;
-            StringBuilder commonDocumentsFolderPath = new StringBuilder();
+            // SHGetFolderPath writes up to MAX_PATH (260) characters.
+            StringBuilder commonDocumentsFolderPath = new StringBuilder(260);
             // The return code is not checked. On failure the result is whatever the buffer holds,
             // possibly an empty string.
             SHGetFolderPath(IntPtr.Zero, MyDocuments,

@@ -1176,6 +1176,7 @@ namespace InternetExplorerLockdown
                     + "\tcolor: #3366FF;}");
                     HtmlWriter.Write(".style2 {font-family: Arial, Helvetica, sans-serif;}");
                     HtmlWriter.RenderEndTag();
+                    HtmlWriter.RenderEndTag();
                     HtmlWriter.RenderBeginTag(HtmlTextWriterTag.Body);
                     HtmlWriter.AddAttribute(HtmlTextWriterAttribute.Class, "style1");
                     HtmlWriter.RenderBeginTag(HtmlTextWriterTag.P);
@@ -1196,9 +1197,7 @@ namespace InternetExplorerLockdown
                         HtmlWriter.RenderEndTag();
                         HtmlWriter.RenderEndTag();
                     }
-                    // These three calls close every tag still left open, in reverse order of
-                    // opening.
-                    HtmlWriter.RenderEndTag();
+                    // These two calls close body and html, the tags still left open.
                     HtmlWriter.RenderEndTag();
                     HtmlWriter.RenderEndTag();
                 }
