@@ -71,6 +71,7 @@ namespace InternetExplorerLockdown
         /// isChanged is static, so every instance of this form shares one change flag.
         /// </summary>
         public static bool isChanged = false;
+        private bool _PasswordAsked = false;
         private Registration _Reg;
         private Button btnDeactivate;
         private CheckBox chkNoPrivateBrowsing;
@@ -805,10 +806,11 @@ namespace InternetExplorerLockdown
             {
                 string sSecureLockPassword = (string)rkSecureLock.GetValue("Password");
                 rkSecureLock.Close();
-                if ((sSecureLockPassword != null) && (sSecureLockPassword != string.Empty))
+                if ((sSecureLockPassword != null) && (sSecureLockPassword != string.Empty) && !_PasswordAsked)
                 {
                     // The form stays hidden while the password dialog is open and is shown again
-                    // once ShowDialog returns.
+                    // once ShowDialog returns. Mono raises Shown again from that Show(): asked once.
+                    _PasswordAsked = true;
                     this.Hide();
                     frmPassword frmPswd = new frmPassword();
                     frmPswd.ShowDialog();
