@@ -32,7 +32,7 @@ namespace SecureLockdown.Tests
 			new RegistrySnapshot(Registry.CurrentUser, Settings),
 			new RegistrySnapshot(Registry.CurrentUser, Policies),
 			new RegistrySnapshot(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer"),
-			new RegistrySnapshot(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3"),
+			new RegistrySnapshot(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings"),
 			new RegistrySnapshot(Registry.CurrentUser, @"Software\Microsoft\Internet Explorer"),
 			// As the program names it: Mono keeps the key opened with a trailing backslash apart.
 			new RegistrySnapshot(Registry.CurrentUser, @"Software\Microsoft\Internet Explorer\Main\"),

@@ -117,7 +117,7 @@ namespace InternetExplorerLockdown
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "frmPasswordConfig";
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Set Password";
             this.ResumeLayout(false);
             this.PerformLayout();
