@@ -71,6 +71,7 @@ namespace InternetExplorerLockdown
         /// isChanged is static, so every instance of this form shares one change flag.
         /// </summary>
         public static bool isChanged = false;
+        private bool _PasswordAsked = false;
         private Registration _Reg;
         private Button btnDeactivate;
         private CheckBox chkNoPrivateBrowsing;
@@ -805,10 +806,11 @@ namespace InternetExplorerLockdown
             {
                 string sSecureLockPassword = (string)rkSecureLock.GetValue("Password");
                 rkSecureLock.Close();
-                if ((sSecureLockPassword != null) && (sSecureLockPassword != string.Empty))
+                if ((sSecureLockPassword != null) && (sSecureLockPassword != string.Empty) && !_PasswordAsked)
                 {
                     // The form stays hidden while the password dialog is open and is shown again
-                    // once ShowDialog returns.
+                    // once ShowDialog returns. Mono raises Shown again from that Show(): asked once.
+                    _PasswordAsked = true;
                     this.Hide();
                     frmPassword frmPswd = new frmPassword();
                     frmPswd.ShowDialog();
@@ -1176,6 +1178,7 @@ namespace InternetExplorerLockdown
                     + "\tcolor: #3366FF;}");
                     HtmlWriter.Write(".style2 {font-family: Arial, Helvetica, sans-serif;}");
                     HtmlWriter.RenderEndTag();
+                    HtmlWriter.RenderEndTag();
                     HtmlWriter.RenderBeginTag(HtmlTextWriterTag.Body);
                     HtmlWriter.AddAttribute(HtmlTextWriterAttribute.Class, "style1");
                     HtmlWriter.RenderBeginTag(HtmlTextWriterTag.P);
@@ -1196,9 +1199,7 @@ namespace InternetExplorerLockdown
                         HtmlWriter.RenderEndTag();
                         HtmlWriter.RenderEndTag();
                     }
-                    // These three calls close every tag still left open, in reverse order of
-                    // opening.
-                    HtmlWriter.RenderEndTag();
+                    // These two calls close body and html, the tags still left open.
                     HtmlWriter.RenderEndTag();
                     HtmlWriter.RenderEndTag();
                 }
