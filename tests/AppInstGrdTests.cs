@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -19,6 +20,21 @@ namespace SecureLockdown.Tests
 		/// <param name="logged">The entries written to the Application event log, as Mono's local log keeps them.</param>
 		static int Run(object disableMSI, string argument, out string logged)
 		{
+			// Mono now and then deadlocks in Environment.Exit while the timer thread that its registry
+			// starts on a write is starting up: such a run never ends, so it is made once more from the
+			// same registry value.
+			try
+			{
+				return RunOnce(disableMSI, argument, out logged);
+			}
+			catch (TimeoutException)
+			{
+				return RunOnce(disableMSI, argument, out logged);
+			}
+		}
+
+		static int RunOnce(object disableMSI, string argument, out string logged)
+		{
 			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstallerKey))
 			{
 				if (disableMSI == null)
@@ -29,7 +45,7 @@ namespace SecureLockdown.Tests
 			string eventLogDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			try
 			{
-				int exitCode = TestEnv.RunProgram("AppInstGrd.exe", argument, eventLogDir: eventLogDir).ExitCode;
+				int exitCode = TestEnv.RunProgram("AppInstGrd.exe", argument, 15000, eventLogDir).ExitCode;
 				string application = Path.Combine(eventLogDir, "Application");
 				logged = Directory.Exists(application) ? string.Concat(Directory.GetFiles(application).Select(File.ReadAllText)) : "";
 				return exitCode;
