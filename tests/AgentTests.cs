@@ -18,8 +18,16 @@ namespace SecureLockdown.Tests
 	/// The agent (002): run as a process up to the licence gate, and behind it its client side
 	/// (RemoteManager, CommandHandler, SettingsManager) against the remote server stand-in.
 	/// </summary>
-	public class AgentTests
+	public class AgentTests : IDisposable
 	{
+		// The licence check keeps this machine's id salt under HKLM\Software\Alnenix.
+		readonly RegistrySnapshot _Licensing = new RegistrySnapshot(Registry.LocalMachine, @"Software\Alnenix");
+
+		public void Dispose()
+		{
+			_Licensing.Dispose();
+		}
+
 		/// <summary>The remote server stand-in's address, on the port that tests/App.config names.</summary>
 		const string RemoteServer = "http://127.0.0.1:48002";
 
