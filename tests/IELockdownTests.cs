@@ -157,6 +157,8 @@ namespace SecureLockdown.Tests
 		{
 			frmSplash splash = new frmSplash();
 			string request = Path.GetTempFileName(), activation = Path.GetTempFileName();
+			// The user's way to the folder: Mono's dialogs otherwise open on a Desktop a fresh machine lacks.
+			((FileDialog)Field(splash, "dlgSaveRequest")).InitialDirectory = ((FileDialog)Field(splash, "dlgLoadActivation")).InitialDirectory = Path.GetTempPath();
 			_Files.AddRange(new[] { request, activation });
 			File.Delete(request);
 			File.WriteAllText(activation, new ActivationResponse(new ActivationRequest(Guid.NewGuid(), "another-machine-id")).ToEcryptedBase64String());
