@@ -103,6 +103,8 @@ namespace SecureLockdown.Tests
 		readonly RegistryKey _Root;
 		readonly string _Path;
 		readonly Node _Saved;
+		// The outermost key of the path that the test will make, so that no empty parent is left behind.
+		readonly string _Made;
 
 		class Node
 		{
@@ -116,6 +118,14 @@ namespace SecureLockdown.Tests
 			_Path = path;
 			using (RegistryKey key = root.OpenSubKey(path))
 				_Saved = key == null ? null : Save(key);
+			string[] parts = path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+			for (int i = 1; i <= parts.Length && _Saved == null && _Made == null; i++)
+			{
+				string part = i == parts.Length ? path : string.Join(@"\", parts, 0, i);
+				using (RegistryKey key = root.OpenSubKey(part))
+					if (key == null)
+						_Made = part;
+			}
 		}
 
 		static Node Save(RegistryKey key)
@@ -141,6 +151,8 @@ namespace SecureLockdown.Tests
 		public void Dispose()
 		{
 			_Root.DeleteSubKeyTree(_Path, false);
+			if (_Made != null)
+				_Root.DeleteSubKeyTree(_Made, false);
 			if (_Saved != null)
 				using (RegistryKey key = _Root.CreateSubKey(_Path))
 					Restore(key, _Saved);
