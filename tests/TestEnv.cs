@@ -24,12 +24,9 @@ namespace SecureLockdown.Tests
 		/// <param name="eventLogDir">Where Mono's local event log writes the program's entries; none when null.</param>
 		public static ProgramRun RunProgram(string exeName, string arguments, int timeoutMs = 60000, string eventLogDir = null)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(BinDir, exeName) + "\" " + arguments);
-			info.UseShellExecute = false;
+			ProcessStartInfo info = MonoStartInfo(exeName, arguments);
 			if (eventLogDir != null)
 				info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + eventLogDir;
-			info.RedirectStandardOutput = true;
-			info.RedirectStandardError = true;
 			info.WorkingDirectory = BinDir;
 			using (Process process = Process.Start(info))
 			{
@@ -43,6 +40,16 @@ namespace SecureLockdown.Tests
 				return new ProgramRun { ExitCode = process.ExitCode, Output = stdout.Result + stderr.Result };
 			}
 		}
+
+		/// <summary>mono Program.exe args from the test output folder, its output redirected.</summary>
+		public static ProcessStartInfo MonoStartInfo(string exeName, string arguments)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(BinDir, exeName) + "\" " + arguments);
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
+			return info;
+		}
 	}
 
 	/// <summary>A stand-in from stubs/ (mono Name.exe args) running while the test needs it, its output kept.</summary>
@@ -54,11 +61,7 @@ namespace SecureLockdown.Tests
 		/// <param name="ready">What the stand-in prints once it listens.</param>
 		public StandInRun(string exeName, string arguments, string ready)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnv.BinDir, exeName) + "\" " + arguments);
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			info.RedirectStandardError = true;
-			_Process = Process.Start(info);
+			_Process = Process.Start(TestEnv.MonoStartInfo(exeName, arguments));
 			_Process.OutputDataReceived += (sender, e) => { lock (_Output) _Output.AppendLine(e.Data); };
 			_Process.ErrorDataReceived += (sender, e) => { lock (_Output) _Output.AppendLine(e.Data); };
 			_Process.BeginOutputReadLine();
