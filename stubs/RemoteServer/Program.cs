@@ -125,7 +125,10 @@ namespace RemoteServer
                 if (_UpdateFile == null)
                     context.Response.StatusCode = 404;
                 else
-                    context.Response.OutputStream.Write(File.ReadAllBytes(_UpdateFile), 0, (int)new FileInfo(_UpdateFile).Length);
+                {
+                    byte[] bytes = File.ReadAllBytes(_UpdateFile);
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                }
                 context.Response.Close();
             }
         }
