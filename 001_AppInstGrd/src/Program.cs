@@ -95,6 +95,7 @@ namespace AppInstGrd
                 // failure lands in the catch.
                 RegistryKey installerPolicy = Registry.LocalMachine.CreateSubKey(@"Software\Policies\Microsoft\Windows\Installer");
                 installerPolicy.SetValue("DisableMSI", setVal);
+                installerPolicy.Close();
                 return true;
             }
             catch
