@@ -140,12 +140,12 @@ namespace Alnenix.Utilities
 		{
 			string filename = name.Trim();
 			filename = filename.Replace(" ", "-").ToLower();
+			filename = Regex.Replace(filename, @"[^a-z0-9\-]", "");
 			if (filename.IndexOf("--") > -1)
 			{
 				while (filename.IndexOf("--") > -1)
 					filename = filename.Replace("--", "-");
 			}
-			filename = Regex.Replace(filename, @"[^a-z0-9\-]", "");
 
 			if (filename.Length > 255)
 			{

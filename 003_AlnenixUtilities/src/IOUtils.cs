@@ -12,7 +12,7 @@ namespace Alnenix.Utilities
 		[DllImport("winmm.dll", EntryPoint = "mciSendStringA")]
 		static private extern int mciSendString(string lpstrCommand, StringBuilder lpstrReturnString, int uReturnLength, IntPtr hwndCallback);
 
-		[DllImport("kernel32", CharSet = CharSet.Auto)]
+		[DllImport("kernel32", CharSet = CharSet.Auto, SetLastError = true)]
 		static private extern int GetDiskFreeSpaceEx(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
 
 		[DllImport("kernel32.dll", EntryPoint = "SetVolumeMountPoint", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
@@ -42,7 +42,10 @@ namespace Alnenix.Utilities
 			ulong b;
 			ulong c;
 
-			GetDiskFreeSpaceEx(path, out a, out b, out c);
+			if (GetDiskFreeSpaceEx(path, out a, out b, out c) == 0)
+			{
+				throw new IOException(string.Format("Unable to get the free space of '{0}', error {1}", path, Marshal.GetLastWin32Error()));
+			}
 			return (long)a;
 		}
 
@@ -57,7 +60,7 @@ namespace Alnenix.Utilities
 			bool success = DeleteVolumeMountPoint(str);
 			if (!success)
 			{
-				throw new IOException(string.Format("Unable to unmount drive '{0}', error {1}", path, GetLastError()));
+				throw new IOException(string.Format("Unable to unmount drive '{0}', error {1}", path, Marshal.GetLastWin32Error()));
 			}
 			return success;
 		}

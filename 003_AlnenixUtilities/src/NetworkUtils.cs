@@ -145,12 +145,15 @@ namespace Alnenix.Utilities
 
 		static private ManagementObject GetActiveNetworkAdapter()
 		{
-			ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
-			ManagementObjectCollection moc = mc.GetInstances();
-			foreach (ManagementObject mo in moc)
+			using (ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration"))
+			using (ManagementObjectCollection moc = mc.GetInstances())
 			{
-				if ((bool)mo["IPEnabled"] == true)
-					return mo;
+				foreach (ManagementObject mo in moc)
+				{
+					if ((bool)mo["IPEnabled"] == true)
+						return mo;
+					mo.Dispose();
+				}
 			}
 			return null;
 		}
@@ -158,6 +161,10 @@ namespace Alnenix.Utilities
 		static public bool EnableDHCP()
 		{
 			ManagementObject mo = GetActiveNetworkAdapter();
+			if (mo == null)
+			{
+				throw new System.SystemException("No network adapter has IP enabled.");
+			}
 			UInt32 retVal = (UInt32)mo.InvokeMethod("EnableDHCP", null);
 			if (retVal > 1)
 			{
@@ -170,6 +177,10 @@ namespace Alnenix.Utilities
 		static public bool EnableStaticIp(string ip, string netMask, string gateway)
 		{
 			ManagementObject mo = GetActiveNetworkAdapter();
+			if (mo == null)
+			{
+				throw new System.SystemException("No network adapter has IP enabled.");
+			}
 			ManagementBaseObject newIP = null;
 			ManagementBaseObject newGate = null;
 			ManagementBaseObject inParams = null;
@@ -205,6 +216,10 @@ namespace Alnenix.Utilities
 		static public bool AddDNSServer(string ip)
 		{
 			ManagementObject mo = GetActiveNetworkAdapter();
+			if (mo == null)
+			{
+				throw new System.SystemException("No network adapter has IP enabled.");
+			}
 			ManagementBaseObject newDNS = null;
 			newDNS = mo.GetMethodParameters("SetDNSServerSearchOrder");
 			newDNS["DNSServerSearchOrder"] = new string[] { ip };
@@ -225,6 +240,10 @@ namespace Alnenix.Utilities
 		static public bool RemoveDNSServer()
 		{
 			ManagementObject mo = GetActiveNetworkAdapter();
+			if (mo == null)
+			{
+				throw new System.SystemException("No network adapter has IP enabled.");
+			}
 			ManagementBaseObject setDNS;
 			ManagementBaseObject newDNS = null;
 			newDNS = mo.GetMethodParameters("SetDNSServerSearchOrder");

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Win32;
 
 namespace Alnenix.Utilities
@@ -12,11 +13,15 @@ namespace Alnenix.Utilities
 
 		public static void CopyKey(RegistryKey parentKey, string keyNameToCopy, string newKeyName)
 		{
-			//Create new key
-			var destinationKey = parentKey.CreateSubKey(newKeyName);
-
 			//Open the sourceKey we are copying from
 			var sourceKey = parentKey.OpenSubKey(keyNameToCopy);
+			if (sourceKey == null)
+			{
+				throw new ArgumentException(string.Format("Subkey '{0}' does not exist.", keyNameToCopy));
+			}
+
+			//Create new key
+			var destinationKey = parentKey.CreateSubKey(newKeyName);
 
 			RecurseCopyKey(sourceKey, destinationKey);
 
@@ -42,6 +47,8 @@ namespace Alnenix.Utilities
 				RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
 				RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
 				RecurseCopyKey(sourceSubKey, destSubKey);
+				sourceSubKey.Close();
+				destSubKey.Close();
 			}
 		}
 

@@ -41,7 +41,9 @@ namespace Alnenix.Utilities
 		static public bool Is32bitOS()
 		{
 			string arch = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
-			return (String.Compare(arch, "x86", true) == 0 && IntPtr.Size == 4);
+			// A 32-bit process on 64-bit Windows (WOW64) also sees x86 and 4-byte pointers, so the
+			// operating system itself is asked.
+			return (String.Compare(arch, "x86", true) == 0 && !Environment.Is64BitOperatingSystem);
 		}
 
 		static public string GetProgramFilesDirFor32bitOS()

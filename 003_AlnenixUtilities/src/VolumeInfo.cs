@@ -90,14 +90,18 @@ namespace Alnenix.Utilities
             // Backslashes and quotes must be escaped for WQL, otherwise device ids such as
             // "\\?\Volume{...}\" break the query string.
             string query  = string.Format("Select * from Win32_Volume where DeviceID='{0}'", deviceId.Replace("\\","\\\\").Replace("'","\\'"));
-            ManagementObjectSearcher q = new ManagementObjectSearcher(query);
-            foreach(ManagementObject queryObj in q.Get())
-            {                
-                // Only the first match with a non-null FreeSpace is returned, which skips volumes
-                // without a readable file system.
-                if(queryObj["FreeSpace"] != null)
-                {
-                    return queryObj;
+            using (ManagementObjectSearcher q = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection results = q.Get())
+            {
+                foreach(ManagementObject queryObj in results)
+                {                
+                    // Only the first match with a non-null FreeSpace is returned, which skips volumes
+                    // without a readable file system.
+                    if(queryObj["FreeSpace"] != null)
+                    {
+                        return queryObj;
+                    }
+                    queryObj.Dispose();
                 }
             }
             return null;
@@ -108,13 +112,14 @@ namespace Alnenix.Utilities
             var v = GetVolumeByDeviceId(deviceId);
             if(v != null)
             {
-                // These ToString calls throw if Capacity, Name, Label or DeviceID is null, for
-                // example a volume with no label.
+                // These ToString calls throw if Capacity, Name or DeviceID is null; a volume with
+                // no label keeps a null Label.
                 ulong capacity = ulong.Parse(v["Capacity"].ToString());
                 ulong freeSpace = ulong.Parse(v["FreeSpace"].ToString());
                 string name = v["Name"].ToString();
-                string label = v["Label"].ToString();
+                string label = (string)v["Label"];
                 string deviceid = v["DeviceID"].ToString();
+                v.Dispose();
                 return new VolumeInfo(deviceid, name, label, capacity, freeSpace);
             }
             return null;
@@ -137,19 +142,23 @@ namespace Alnenix.Utilities
         {
             List<VolumeInfo> vols = new List<VolumeInfo>();
             string query  = string.Format("Select * from Win32_Volume where Label='{0}'", label.Replace("\\","\\\\").Replace("'","\\'"));
-            ManagementObjectSearcher q = new ManagementObjectSearcher(query);
-            foreach(ManagementObject queryObj in q.Get())
-            {                
-                // Same FreeSpace filter as the device id lookup, so both searches agree on which
-                // volumes count.
-                if(queryObj["FreeSpace"] != null)
-                {
-                    ulong capacity = ulong.Parse(queryObj["Capacity"].ToString());
-                    ulong freeSpace = ulong.Parse(queryObj["FreeSpace"].ToString());
-                    string name = queryObj["Name"].ToString();
-                    string theLabel = queryObj["Label"].ToString();
-                    string deviceid = queryObj["DeviceID"].ToString();
-                    vols.Add(new VolumeInfo(deviceid, name, theLabel, capacity, freeSpace));
+            using (ManagementObjectSearcher q = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection results = q.Get())
+            {
+                foreach(ManagementObject queryObj in results)
+                {                
+                    // Same FreeSpace filter as the device id lookup, so both searches agree on which
+                    // volumes count.
+                    if(queryObj["FreeSpace"] != null)
+                    {
+                        ulong capacity = ulong.Parse(queryObj["Capacity"].ToString());
+                        ulong freeSpace = ulong.Parse(queryObj["FreeSpace"].ToString());
+                        string name = queryObj["Name"].ToString();
+                        string theLabel = queryObj["Label"].ToString();
+                        string deviceid = queryObj["DeviceID"].ToString();
+                        vols.Add(new VolumeInfo(deviceid, name, theLabel, capacity, freeSpace));
+                    }
+                    queryObj.Dispose();
                 }
             }
             return vols;

@@ -70,6 +70,8 @@ namespace Alnenix.Utilities
 			// take an int handle.
 			int MyHWNDInt 			= MyHWND.ToInt32(); 
 			WINDOWPLACEMENT wPlacement = new WINDOWPLACEMENT();
+			// GetWindowPlacement and SetWindowPlacement fail unless length holds the structure's size.
+			wPlacement.length = Marshal.SizeOf(wPlacement);
 			// Placement is read first so positions and flags survive; only showCmd is changed
 			// before writing it back.
 			GetWindowPlacement(MyHWNDInt,ref wPlacement);
@@ -130,6 +132,7 @@ namespace Alnenix.Utilities
 			IntPtr MyHWND 			= processList[0].MainWindowHandle;		
 			int MyHWNDInt 			= MyHWND.ToInt32(); 
 			WINDOWPLACEMENT wPlacement = new WINDOWPLACEMENT();
+			wPlacement.length = Marshal.SizeOf(wPlacement);
 			GetWindowPlacement(MyHWNDInt,ref wPlacement);
             // Reads the show state only; false is also returned when no process matches the name.
             return wPlacement.showCmd == SW_SHOWMAXIMIZED;

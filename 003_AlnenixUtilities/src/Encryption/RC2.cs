@@ -10,46 +10,45 @@ namespace Alnenix.Utilities.Encryption
 	{
 		public static byte[] Encrypt(string what, byte[] key, byte[] IV)
 		{
-			var rc2 = new RC2CryptoServiceProvider();
+			using (var rc2 = new RC2CryptoServiceProvider())
+			using (var encryptor = rc2.CreateEncryptor(key, IV))
+			using (var ms = new MemoryStream())
+			using (var cryptStream = new CryptoStream(ms, encryptor, CryptoStreamMode.Write))
+			{
+				var original = Encoding.Unicode.GetBytes(what);
 
-			var encryptor = rc2.CreateEncryptor(key, IV);
+				cryptStream.Write(original, 0, original.Length);
+				cryptStream.FlushFinalBlock();
 
-			var ms = new MemoryStream();
-			var cryptStream = new CryptoStream(ms, encryptor, CryptoStreamMode.Write);
+				var encrypted = ms.ToArray();
 
-			var original = Encoding.Unicode.GetBytes(what);
-
-			cryptStream.Write(original, 0, original.Length);
-			cryptStream.FlushFinalBlock();
-
-			var encrypted = ms.ToArray();
-
-			return encrypted;
+				return encrypted;
+			}
 		}
 
 		public static string Decrypt(byte[] what, byte[] key, byte[] IV)
 		{
-			var rc2 = new RC2CryptoServiceProvider();
-			var decryptor = rc2.CreateDecryptor(key, IV);
-
-			var originalStream = new MemoryStream(what);
-			var cryptStream = new CryptoStream(originalStream, decryptor, CryptoStreamMode.Read);
-
-			List<byte> bytes = new List<byte>();
-
-			int b = 0;
-			do
+			using (var rc2 = new RC2CryptoServiceProvider())
+			using (var decryptor = rc2.CreateDecryptor(key, IV))
+			using (var originalStream = new MemoryStream(what))
+			using (var cryptStream = new CryptoStream(originalStream, decryptor, CryptoStreamMode.Read))
 			{
-				b = cryptStream.ReadByte();
-				if (b != -1)
+				List<byte> bytes = new List<byte>();
+
+				int b = 0;
+				do
 				{
-					bytes.Add((byte)b);
-				}
-			} while (b != -1);
+					b = cryptStream.ReadByte();
+					if (b != -1)
+					{
+						bytes.Add((byte)b);
+					}
+				} while (b != -1);
 
-			var decrypted = Encoding.Unicode.GetString(bytes.ToArray());
+				var decrypted = Encoding.Unicode.GetString(bytes.ToArray());
 
-			return decrypted;
+				return decrypted;
+			}
 		}
 
 		public static string EncryptBase64(string what, byte[] key, byte[] IV)
