@@ -399,6 +399,9 @@ namespace SecureLockdown.Tests
 			Assert.Null(Registry.CurrentUser.OpenSubKey(Policies + @"\Restrictions"));
 			Assert.Null(Registry.CurrentUser.OpenSubKey(Policies + @"\ToolBar"));
 			Assert.Equal(0, Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3", "1803"));
+			Assert.Equal(1, Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3", "1001"));
+			foreach (string explorerPolicy in new[] { "NoWindowsUpdate", "NoToolbarCustomize", "NoBandCustomize" })
+				Assert.Null(Reg(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer", explorerPolicy));
 			Assert.Equal(0, Reg(Registry.CurrentUser, @"Software\Microsoft\Internet Explorer\IEDevTools", "Disabled"));
 			Assert.False(HelperRuns());
 			form.Dispose();

@@ -286,6 +286,8 @@ namespace InternetExplorerLockdown
                 disableSearchBox.Close();
                 winDownload.Close();
                 setSuggestedSites.Close();
+                internetExplorerWinRestrictions.Close();
+                settingsReg.Close();
 
                 #endregion
 
@@ -342,6 +344,13 @@ namespace InternetExplorerLockdown
             if (General.IsHKCURegkeyExist(@"Software\Policies\Microsoft\Internet Explorer\LinksBar") == true)
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\Policies\Microsoft\Internet Explorer\LinksBar");
 
+            // The Explorer policy key holds other policies too: only the values the lockdown writes go.
+            RegistryKey explorerRestrictions = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer");
+            explorerRestrictions.DeleteValue("NoWindowsUpdate", false);
+            explorerRestrictions.DeleteValue("NoToolbarCustomize", false);
+            explorerRestrictions.DeleteValue("NoBandCustomize", false);
+            explorerRestrictions.Close();
+
             //Restrict File Download Options (Default Settings)
             RegistryKey restrictedFileDownloads = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3");
 
@@ -349,6 +358,8 @@ namespace InternetExplorerLockdown
             RegistryKey devTools = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Internet Explorer\IEDevTools");
 
             restrictedFileDownloads.SetValue("1803", 0);
+            // Signed ActiveX downloads prompt again, the Internet zone's default.
+            restrictedFileDownloads.SetValue("1001", 1);
             devTools.SetValue("Disabled", 0);
 
             restrictedFileDownloads.Close();

@@ -727,6 +727,7 @@ namespace InternetExplorerLockdown
                     "See the Windows Help to learn how to adjust User Account Types.",
                     "Interent Explorer Lockdown", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
+                return;
             }
 
             lblIEVerValue.Text = IE_VersionNumber;
@@ -897,7 +898,11 @@ namespace InternetExplorerLockdown
                         rkPRPolicySubItem.SetValue("PRBUHost", lstNonRestrictedURLs.Items[ctrLoop].ToString());
                         rkPRPolicySubItem.SetValue("PRBUPort", "80");
                     }
+                    rkPRPolicySubItem.Close();
+                    rkPRPolicySub.Close();
+                    rkRestrictedSite.Close();
                 }
+                rkPolicyRoot.Close();
             }
             catch { return false; }
             return true;
@@ -1115,6 +1120,11 @@ namespace InternetExplorerLockdown
             catch (Exception ex)
             {
                 EventLog.WriteEntry("Internet Explorer Lockdown", "Application error. Unable to restore current user settings.\n" + ex.ToString(), EventLogEntryType.Error);
+            }
+            finally
+            {
+                if (rkSecureLock != null) rkSecureLock.Close();
+                if (rkIEMain != null) rkIEMain.Close();
             }
         }
 
