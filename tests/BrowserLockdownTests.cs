@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Alnenix.LGP;
 using Alnenix.SecureLockdown.Utilities;
 using Microsoft.Win32;
@@ -239,6 +240,9 @@ namespace SecureLockdown.Tests
 		{
 			SaveExtensions("ChromeLockdownOpts");
 			SaveExtensions("EdgeLockdownOpts");
+			// An entry with fewer than two separators has no ID and is passed over.
+			Save(@"ChromeLockdownOpts\Extensions", "ExtCount", 5, "5", "<INSTALLED>;" + IdA);
+			Save(@"EdgeLockdownOpts\Extensions", "ExtCount", 5, "5", "<INSTALLED>;" + IdA);
 			Assert.Equal(expected, string.Join(",", ChromeFuncs.GetChromeExtensionsListFromRegistry(builtIn, installed, ignore, custom).Select(e => e.Name)));
 			Assert.Equal(expected, string.Join(",", EdgeFuncs.GetEdgeExtensionsListFromRegistry(builtIn, installed, ignore, custom).Select(e => e.Name)));
 		}
@@ -263,6 +267,19 @@ namespace SecureLockdown.Tests
 		}
 
 		[Fact]
+		public void StartupAppFollowsTheExtensionsWithoutWaitingForAnyone()
+		{
+			SaveExtensions("ChromeLockdownOpts");
+			Save("ChromeLockdownOpts", "StartupAppSave", 1, "StartupAppID", IdD, "StartupAppUpdateURL", "urlApp");
+			ChromeFuncs chrome = new ChromeFuncs();
+
+			Task<bool> apply = Task.Run(() => chrome.SetChromeExtensionsAndApps(true));
+			Assert.True(apply.Wait(30000));
+			Assert.True(apply.Result);
+			Assert.Equal(IdD + ";urlApp", Value(ChromePol + @"\ExtensionInstallForcelist", "4"));
+		}
+
+		[Fact]
 		public void PolicyFileForceListFollowsSavedExtensions()
 		{
 			Save("ChromeLockdownOpts", "NoPrinting", 1);
@@ -279,8 +296,9 @@ namespace SecureLockdown.Tests
 		[InlineData("{\"profile\":{\"last_used\":\"Profile 2\"}}", "Profile 2")]
 		[InlineData("{\"profile\":{},\"app_list\":{\"profile\":\"Profile 3\"}}", "Profile 3")]
 		[InlineData("{\"profile\":{\"last_active_profiles\":[\"Profile 4\"]},\"app_list\":{}}", "Profile 4")]
+		[InlineData("{\"profile\":{\"last_active_profiles\":[\"Profile 5\"]}}", "Profile 5")]
 		[InlineData("{\"profile\":{\"last_active_profiles\":[]},\"app_list\":{}}", "Default")]
-		[InlineData("{}", "NoProfileNameFound")]
+		[InlineData("{}", "Default")]
 		[InlineData(null, "Default")]
 		public void CurrentProfileComesFromLocalState(string localState, string expected)
 		{
@@ -310,6 +328,7 @@ namespace SecureLockdown.Tests
 		[Theory]
 		[InlineData("{\"other\":5}")]
 		[InlineData("{\"other\":5,\"session\":{\"restore_on_startup\":1,\"startup_urls\":[\"http://old.example/\"]}}")]
+		[InlineData("{\"other\":5,\"session\":{\"restore_on_startup\":1}}")]
 		public void ChromePreferencesGetTheHomePages(string preferences)
 		{
 			Save("ChromeLockdownOpts", "EnableHomepageURLs", 1);
@@ -359,6 +378,18 @@ namespace SecureLockdown.Tests
 			Assert.Equal("data", File.ReadAllText(Path.Combine(profile, "Sub/Data")));
 			// Extracting over files already there fails and says so.
 			Assert.StartsWith("Uncompress Failed: ", ChromeFuncs.UncompressChromeProfileFolder(zip));
+		}
+
+		[Fact]
+		public void ProfileSizeLeavesOutTheCache()
+		{
+			string profile = Path.Combine(UserData, "Default");
+			File.WriteAllBytes(Path.Combine(profile, "History"), new byte[3000000]);
+			// A profile Chrome has not yet made a Cache folder in.
+			Assert.Equal(3, ChromeFuncs.GetChromeCurrentProlileFolderSize());
+			Directory.CreateDirectory(Path.Combine(profile, "Cache"));
+			File.WriteAllBytes(Path.Combine(profile, "Cache/data_1"), new byte[2000000]);
+			Assert.Equal(3, ChromeFuncs.GetChromeCurrentProlileFolderSize());
 		}
 
 		[Theory]

@@ -625,13 +625,14 @@ namespace Alnenix.SecureLockdown.Utilities
         {
             ArrayList urlArray = new ArrayList();
             string keyTemp2 = @"Software\Policies\Google\Chrome\URLBlacklist";
-            // Opened before the mode check. In whitelist mode it is reopened on URLWhitelist, so
-            // only that key is written and closed.
+            // Opened before the mode check. In whitelist mode it is closed and reopened on
+            // URLWhitelist, so only that key is written.
             RegistryKey regKey = Registry.CurrentUser.CreateSubKey(keyTemp2);
 
             if (chromeFilterType == "whitelist")
             {
                 keyTemp2 = @"Software\Policies\Google\Chrome\URLWhitelist";
+                regKey.Close();
                 regKey = Registry.CurrentUser.CreateSubKey(keyTemp2);
                 urlArray.Add("chrome://uber-frame/");
                 urlArray.Add("chrome-extension://oakcfomieebeghjpaddodebohcmkalje/");
@@ -652,7 +653,10 @@ namespace Alnenix.SecureLockdown.Utilities
             string lockdownOptionsPathRoot = @"Software\Alnenix\" + _AppName + @"\ChromeLockdownOpts";
             // Without the options key nothing is written, although the URL key was already opened.
             if (!General.IsHKCURegkeyExist(lockdownOptionsPathRoot))
+            {
+                regKey.Close();
                 return;
+            }
 
             // Add items that need to be blocked or whitelisted.
             if (chromeFilterType == "whitelist")
@@ -1030,7 +1034,10 @@ namespace Alnenix.SecureLockdown.Utilities
             int urlCount = (int)RegkeyHKCUSettings.GetValue("URLCount", 0);
 
             if (urlCount == 0)
+            {
+                RegkeyHKCUSettings.Close();
                 return 0;
+            }
             // Block everything, then allow the listed URLs
             var keyTemp = @"Software\Policies\Google\Chrome\URLBlacklist";
             try
@@ -1051,8 +1058,8 @@ namespace Alnenix.SecureLockdown.Utilities
 
                 for (int i = 0; i < urlCount; i++)
                 {
-                    // Values "1".."URLCount" must all exist. A missing one throws, the catch
-                    // returns 0, and the settings key is then left open.
+                    // Values "1".."URLCount" must all exist. A missing one throws, and the catch
+                    // returns 0.
                     url = RegkeyHKCUSettings.GetValue((i + 1).ToString()).ToString();
                     url = url.Replace("*.", string.Empty);
                     url = url.Replace("*", string.Empty);
@@ -1065,7 +1072,10 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 return 0;
             }
-            RegkeyHKCUSettings.Close();
+            finally
+            {
+                RegkeyHKCUSettings.Close();
+            }
 
             // The return value is the last whitelist number used. The caller appends its own
             // entries after it.
@@ -1081,7 +1091,10 @@ namespace Alnenix.SecureLockdown.Utilities
             int urlCount = (int)RegkeyHKCUSettings.GetValue("URLCount", 0);
 
             if (urlCount == 0)
+            {
+                RegkeyHKCUSettings.Close();
                 return 0;
+            }
             // Block everything, then allow the listed URLs
             try
             {
@@ -1123,7 +1136,10 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 return 0;
             }
-            RegkeyHKCUSettings.Close();
+            finally
+            {
+                RegkeyHKCUSettings.Close();
+            }
 
             return urlCount;
         }
@@ -1137,7 +1153,10 @@ namespace Alnenix.SecureLockdown.Utilities
             int urlCount = (int)RegkeyHKCUSettings.GetValue("URLCount", 0);
 
             if (urlCount == 0)
+            {
+                RegkeyHKCUSettings.Close();
                 return 0;
+            }
 
             // Clear out Chrome Blacklisrt's entries
             try
@@ -1166,7 +1185,10 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 return 0;
             }
-            RegkeyHKCUSettings.Close();
+            finally
+            {
+                RegkeyHKCUSettings.Close();
+            }
 
             return urlCount;
         }
@@ -1198,7 +1220,7 @@ namespace Alnenix.SecureLockdown.Utilities
                         // RemoveUnsavedLockedChromeExtensions uses to delete the value.
                         extensionName = (i + 1).ToString();
                         extensionID = j > 0 ? extensionNameString.Substring(0, j) : "";
-                        extensionURL = extensionNameString.Substring(extensionNameString.IndexOf(";", j) + 1);
+                        extensionURL = j > 0 ? extensionNameString.Substring(extensionNameString.IndexOf(";", j) + 1) : "";
                         if (extensionID != "")
                         {
                             retList.Add(new PolEntry { Name = extensionName, Extension = extensionID, URL = extensionURL });
@@ -1350,7 +1372,7 @@ namespace Alnenix.SecureLockdown.Utilities
             string gpoString = getChromeStartupAppGPOString();
                 if(gpoString != string.Empty)
                 {
-                    MessageBox.Show(gpoString);
+                    Debug.WriteLine(gpoString);
                     // The startup app goes in the slot right after the last extension written.
                     regKey.SetValue((indx + 1).ToString(), gpoString, RegistryValueKind.String);
                     theFlagForLocal = true;
@@ -1969,19 +1991,20 @@ namespace Alnenix.SecureLockdown.Utilities
                     // first of last_active_profiles. "Default" is used when none of them is set.
                     profileTemp = myList.profile;
 
-                    if (!String.IsNullOrEmpty(profileTemp.last_used))
+                    // A missing section or list is passed over.
+                    if (!String.IsNullOrEmpty(profileTemp?.last_used))
                         return defaultChromeProfileName = profileTemp.last_used;
                     
-                    if (!String.IsNullOrEmpty(myList.app_list.profile))
+                    if (!String.IsNullOrEmpty(myList.app_list?.profile))
                         return defaultChromeProfileName = myList.app_list.profile;
                     
-                    if (!String.IsNullOrEmpty(profileTemp.last_active_profiles[0]))
+                    if (!String.IsNullOrEmpty(profileTemp?.last_active_profiles?[0]))
                         return defaultChromeProfileName = profileTemp.last_active_profiles[0];
                 }
                 catch (NullReferenceException)
                 {
-                    // A missing section yields "NoProfileNameFound". Paths built from it do not
-                    // exist, so callers take their not-found branches.
+                    // A Local State holding no JSON object yields "NoProfileNameFound". Paths built
+                    // from it do not exist, so callers take their not-found branches.
                     return defaultChromeProfileName = "NoProfileNameFound";
                 }
                 catch (ArgumentOutOfRangeException)
@@ -2275,7 +2298,7 @@ namespace Alnenix.SecureLockdown.Utilities
                             indx2 = extEntryVal.IndexOf(";", indx1 + 1);
                             extName = indx1 > 0 ? extEntryVal.Substring(0, indx1) : "";
                             extExtension = indx2 > 0 ? extEntryVal.Substring(indx1 + 1, indx2 - (indx1 + 1)) : "";
-                            extUrl = extEntryVal.Substring(extEntryVal.IndexOf(";", indx2) + 1);
+                            extUrl = indx2 > 0 ? extEntryVal.Substring(extEntryVal.IndexOf(";", indx2) + 1) : "";
 
                             if (extExtension != "")
                             {
@@ -2557,10 +2580,15 @@ namespace Alnenix.SecureLockdown.Utilities
                             // (open the URL list) and the start pages.
                             myList["session"] = new JObject(new JProperty("restore_on_startup", 4), new JProperty("startup_urls", new JArray(myJarray)));
                         }
+                        else if (myList["session"]["startup_urls"] == null)
+                        {
+                            // A session section without startup_urls gets the start pages as its
+                            // list.
+                            myList["session"]["startup_urls"] = myJarray;
+                        }
                         else
                         {
                             // Replace swaps the whole startup_urls array instead of appending.
-                            // This expects startup_urls to exist when session does.
                             myList["session"]["startup_urls"].Merge(myJarray, new JsonMergeSettings
                             {
                                 MergeArrayHandling = MergeArrayHandling.Replace
@@ -2602,12 +2630,11 @@ namespace Alnenix.SecureLockdown.Utilities
                 var d = new DirectoryInfo(chromeCurrentProfilePath);
                 var dCache = new DirectoryInfo(Path.Combine(chromeCurrentProfilePath, "Cache"));
                 // Sizes are in decimal megabytes, truncated per total. Example: 12,500,000 bytes
-                // total and 2,100,000 in Cache gives 12 - 2 = 10. A missing Cache folder makes
-                // EnumerateFiles throw.
+                // total and 2,100,000 in Cache gives 12 - 2 = 10. A missing Cache folder counts 0.
                 long dSize = d.EnumerateFiles("*", SearchOption.AllDirectories)
                          .Sum(fi => fi.Length) / 1000000;
 
-                long dCacheSize = dCache.EnumerateFiles("*", SearchOption.AllDirectories)
+                long dCacheSize = !dCache.Exists ? 0 : dCache.EnumerateFiles("*", SearchOption.AllDirectories)
                          .Sum(fi => fi.Length) / 1000000;
 
                 return dSize - dCacheSize;

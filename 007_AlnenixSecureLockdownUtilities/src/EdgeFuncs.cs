@@ -279,7 +279,10 @@ namespace Alnenix.SecureLockdown.Utilities
             // throw happens outside the try below.
             int _allowedURLsCount = (int)_slCUKey.GetValue("URLCount", 0);
             if (_allowedURLsCount == 0)
+            {
+                _slCUKey.Close();
                 return 0;
+            }
 
             try
             {
@@ -314,8 +317,10 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 return 0;
             }
-
-            _slCUKey.Close();
+            finally
+            {
+                _slCUKey.Close();
+            }
 
             return _allowedURLsCount;
         }
@@ -481,7 +486,10 @@ namespace Alnenix.SecureLockdown.Utilities
 
             int _allowedURLsCount = (int)_slCUKey.GetValue("URLCount", 0);
             if (_allowedURLsCount == 0)
+            {
+                _slCUKey.Close();
                 return 0;
+            }
 
             try
             {
@@ -515,8 +523,10 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 return 0;
             }
-
-            _slCUKey.Close();
+            finally
+            {
+                _slCUKey.Close();
+            }
 
             return _allowedURLsCount;
         }
@@ -746,11 +756,11 @@ namespace Alnenix.SecureLockdown.Utilities
                             _atPos = _extInfo.IndexOf(";", 0);
                             _atPos2 = _extInfo.IndexOf(";", (_atPos + 1));
 
-                            // With no ';' at all, category and id are both empty, so the entry is
-                            // skipped below.
+                            // With fewer than two ';', the id is empty, so the entry is skipped
+                            // below.
                             _extCat = _atPos > 0 ? _extInfo.Substring(0, _atPos) : "";
                             _extID = _atPos2 > 0 ? _extInfo.Substring((_atPos + 1), (_atPos2 - (_atPos + 1))) : "";
-                            _extURL = _extInfo.Substring((_extInfo.IndexOf(";", _atPos2) + 1));
+                            _extURL = _atPos2 > 0 ? _extInfo.Substring((_extInfo.IndexOf(";", _atPos2) + 1)) : "";
 
                             if (_extID != "")
                             {
