@@ -18,13 +18,13 @@ namespace AppInstGrd
     {
         static void Main(string[] args)
         {
-            string reqChxx = string.Empty;
+            string requestedChange = string.Empty;
             if (args.Length != 0)
-                reqChxx = args[0];
+                requestedChange = args[0];
             int status = getDisableMSIVal();
             // Both 1 and 2 count as already disallowed, so "disallow" on a value of 1 leaves it
             // unchanged and exits with 2.
-            if ((status == 2 || status == 1) && (reqChxx.ToLower() == "disallow"))
+            if ((status == 2 || status == 1) && (requestedChange.ToLower() == "disallow"))
             {
                 EventLog appLog1 = new EventLog("Application");
                 appLog1.Source = "Secure Lockdown";
@@ -33,28 +33,28 @@ namespace AppInstGrd
                 appLog1.WriteEntry("AppInstallGuard: App installations already disallowed", EventLogEntryType.Warning, 2);
                 Environment.Exit(2);
             }
-            else if ((status == 0) && (reqChxx.ToLower() == "allow" || reqChxx == string.Empty))
+            else if ((status == 0) && (requestedChange.ToLower() == "allow" || requestedChange == string.Empty))
             {
                 EventLog appLog2 = new EventLog("Application");
                 appLog2.Source = "Secure Lockdown";
                 appLog2.WriteEntry("AppInstallGuard: App installations already allowed", EventLogEntryType.Warning, 3);
                 Environment.Exit(3);
             }
-            else if ((status == 2 || status == 1) && (reqChxx.ToLower() == "allow"))
+            else if ((status == 2 || status == 1) && (requestedChange.ToLower() == "allow"))
             {
                 if (setDisableMSIVal(0))
                     Environment.Exit(0);
                 else
                     Environment.Exit(4);
             }
-            else if ((status == 0) && (reqChxx.ToLower() == "disallow"))
+            else if ((status == 0) && (requestedChange.ToLower() == "disallow"))
             {
                 if (setDisableMSIVal(2))
                     Environment.Exit(0);
                 else
                     Environment.Exit(4);
             }
-            else if (reqChxx.ToLower() != "disallow" && reqChxx.ToLower() != "allow" && reqChxx.ToLower() != string.Empty)
+            else if (requestedChange.ToLower() != "disallow" && requestedChange.ToLower() != "allow" && requestedChange.ToLower() != string.Empty)
             {
                 EventLog appLog3 = new EventLog("Application");
                 appLog3.Source = "Secure Lockdown";
