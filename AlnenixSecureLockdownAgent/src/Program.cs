@@ -142,7 +142,7 @@ namespace Alnenix.SecureLockdown.Agent
                 _CommandProcessor.DoWork += new DoWorkEventHandler(ProcessCommand);
                 _CommandProcessor.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ProcessCommandCompleted);
                 DateTime lastHeartbeat = DateTime.Now;
-                TimeSpan t;
+                TimeSpan sinceHeartbeat;
                 DateTime lastRegistrationCheck = DateTime.Now;
                 // The base heartbeat period is 40 seconds for trial licenses and 90 seconds
                 // otherwise. Heartbeat may lower it to 20 seconds for a while and later restore
@@ -160,7 +160,7 @@ namespace Alnenix.SecureLockdown.Agent
                 {
                     try
                     {
-                        t = DateTime.Now.Subtract(lastHeartbeat);
+                        sinceHeartbeat = DateTime.Now.Subtract(lastHeartbeat);
                         i++;
 
                         // i is reset to 1, not 0. The first log comes after 20 passes, and later
@@ -168,14 +168,14 @@ namespace Alnenix.SecureLockdown.Agent
                         // goes only to the console.
                         if (i % 20 == 0)
                         {
-                            TraceInformation("Millis passed " + t.TotalMilliseconds, true);
+                            TraceInformation("Millis passed " + sinceHeartbeat.TotalMilliseconds, true);
                             i = 1;
                         }
 
                         // The interval is compared in milliseconds. With a 90-second interval, a
                         // heartbeat is due once more than 90000 ms have passed since the last
                         // start.
-                        if (t.TotalMilliseconds > 1000 * _IntervalSeconds)
+                        if (sinceHeartbeat.TotalMilliseconds > 1000 * _IntervalSeconds)
                         {
                             // lastHeartbeat moves only when a worker actually starts. While the
                             // previous heartbeat is still running, each 500 ms pass retries the
