@@ -25,10 +25,10 @@ namespace Alnenix.SecureLockdown
             this.CommandCount = commandCount;
         }
 
-        public RemoteResponse(short commandCount, long lastUserActivity, long lastSpecificActiviy)
+        public RemoteResponse(short commandCount, long lastUserActivity, long lastSpecificActivity)
         {
             this.LastUserActivity = lastUserActivity;
-            this.LastSpecificActivity = lastSpecificActiviy;
+            this.LastSpecificActivity = lastSpecificActivity;
             this.CommandCount = commandCount;
         }
     }
