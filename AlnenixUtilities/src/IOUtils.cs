@@ -38,15 +38,15 @@ namespace Alnenix.Utilities
 
 		static public long GetDiskFreeSpace(string path)
 		{
-			ulong a;
-			ulong b;
-			ulong c;
+			ulong freeBytesAvailable;
+			ulong totalNumberOfBytes;
+			ulong totalNumberOfFreeBytes;
 
-			if (GetDiskFreeSpaceEx(path, out a, out b, out c) == 0)
+			if (GetDiskFreeSpaceEx(path, out freeBytesAvailable, out totalNumberOfBytes, out totalNumberOfFreeBytes) == 0)
 			{
 				throw new IOException(string.Format("Unable to get the free space of '{0}', error {1}", path, Marshal.GetLastWin32Error()));
 			}
-			return (long)a;
+			return (long)freeBytesAvailable;
 		}
 
 		static public bool DismountPoint(string path)
