@@ -94,14 +94,14 @@ namespace Alnenix.Utilities
 			IPGlobalProperties computerProperties = IPGlobalProperties.GetIPGlobalProperties();
 			NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
 
-			foreach (NetworkInterface dns in nics)
+			foreach (NetworkInterface adapter in nics)
 			{
-				if (dns.OperationalStatus == OperationalStatus.Up)
+				if (adapter.OperationalStatus == OperationalStatus.Up)
 				{
-					GatewayIPAddressInformationCollection addr = dns.GetIPProperties().GatewayAddresses;
-					foreach (GatewayIPAddressInformation i in addr)
+					GatewayIPAddressInformationCollection addr = adapter.GetIPProperties().GatewayAddresses;
+					foreach (GatewayIPAddressInformation gateway in addr)
 					{
-						return i.Address.ToString();
+						return gateway.Address.ToString();
 					}
 				}
 			}
@@ -112,11 +112,11 @@ namespace Alnenix.Utilities
 		{
 			NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces();
 
-			foreach (NetworkInterface dns in nics)
+			foreach (NetworkInterface adapter in nics)
 			{
-				if (dns.OperationalStatus == OperationalStatus.Up)
+				if (adapter.OperationalStatus == OperationalStatus.Up)
 				{
-					IPAddressCollection addr = dns.GetIPProperties().DnsAddresses;
+					IPAddressCollection addr = adapter.GetIPProperties().DnsAddresses;
 					foreach (IPAddress server in addr)
 					{
 						if (server.AddressFamily == AddressFamily.InterNetwork)
