@@ -51,10 +51,10 @@ namespace Alnenix.Utilities
                 throw new InvalidOperationException(string.Format("Invalid operation. Unable to locate volume for device id '{0}'", _DeviceId));
             }
             object[] parms = new object[] { directory };
-            var aapResult = volume.InvokeMethod("AddMountPoint", parms);
+            var addMountPointResult = volume.InvokeMethod("AddMountPoint", parms);
             // The WMI method returns a uint status where 0 means success; any other code becomes
             // an IOException.
-            uint errCode = (uint)aapResult;
+            uint errCode = (uint)addMountPointResult;
             if(errCode == 0) 
             {
                 return;
