@@ -102,10 +102,9 @@ namespace Alnenix.Utilities
                         // The window is restored first so the resize is not ignored while it is
                         // maximized or minimized.
                         ShowWindow(MyHWND, SW_SHOWNORMAL);
-                        IntPtr sig = IntPtr.Zero;
                         // Covers the primary screen from 0,0; flag 0x0040 shows the window, and
                         // the placement write below is skipped by the return.
-                        SetWindowPos(MyHWND, sig, 0, 0, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height, 0x0040);
+                        SetWindowPos(MyHWND, IntPtr.Zero, 0, 0, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height, 0x0040);
                         return;
                     }
 			}
