@@ -293,9 +293,8 @@ namespace Alnenix.Utilities
 		/// <returns>true if there is a network connection</returns>
 		static public bool IsNetworkAlive()
 		{
-			int desc;
-			bool networkCheck = IsNetworkAlive(out desc);
-			return networkCheck;
+			int flags;
+			return IsNetworkAlive(out flags);
 		}
 
 		/// <summary>
