@@ -375,12 +375,12 @@ namespace InternetExplorerLockdown
 
         public string GetCommonDocumentsFolder()
         {
-            const int MyDocuments = 46;
+            const int CSIDL_COMMON_DOCUMENTS = 46;
             // SHGetFolderPath writes up to MAX_PATH (260) characters.
             StringBuilder commonDocumentsFolderPath = new StringBuilder(260);
             // The return code is not checked. On failure the result is whatever the buffer holds,
             // possibly an empty string.
-            SHGetFolderPath(IntPtr.Zero, MyDocuments,
+            SHGetFolderPath(IntPtr.Zero, CSIDL_COMMON_DOCUMENTS,
               IntPtr.Zero, 0, commonDocumentsFolderPath);
             return commonDocumentsFolderPath.ToString();
         }
