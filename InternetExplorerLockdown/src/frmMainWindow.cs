@@ -60,7 +60,7 @@ namespace InternetExplorerLockdown
         private TextBox txtMachineID;
         private Label lblMachineID;
         private PictureBox picAlnenixLogo;
-        private Label label1;
+        private Label lblBuild;
         private Label lblProdVersion;
         private Label txtProductName;
         private Label txtAboutCopyright;
@@ -142,7 +142,7 @@ namespace InternetExplorerLockdown
             btnDeactivate = new Button();
             webBrowser = new WebBrowser();
             picAlnenixLogo = new PictureBox();
-            label1 = new Label();
+            lblBuild = new Label();
             lblProdVersion = new Label();
             txtProductName = new Label();
             txtAboutCopyright = new Label();
@@ -535,7 +535,7 @@ namespace InternetExplorerLockdown
             tabAbout.Controls.Add(btnDeactivate);
             tabAbout.Controls.Add(webBrowser);
             tabAbout.Controls.Add(picAlnenixLogo);
-            tabAbout.Controls.Add(label1);
+            tabAbout.Controls.Add(lblBuild);
             tabAbout.Controls.Add(lblProdVersion);
             tabAbout.Controls.Add(txtProductName);
             tabAbout.Controls.Add(txtAboutCopyright);
@@ -584,14 +584,14 @@ namespace InternetExplorerLockdown
             picAlnenixLogo.TabIndex = 10;
             picAlnenixLogo.TabStop = false;
             // 
-            // label1
+            // lblBuild
             // 
-            label1.AutoSize = true;
-            label1.Location = new Point(119, 54);
-            label1.Name = "label1";
-            label1.Size = new Size(72, 13);
-            label1.TabIndex = 9;
-            label1.Text = "Build: 1.00.07";
+            lblBuild.AutoSize = true;
+            lblBuild.Location = new Point(119, 54);
+            lblBuild.Name = "lblBuild";
+            lblBuild.Size = new Size(72, 13);
+            lblBuild.TabIndex = 9;
+            lblBuild.Text = "Build: 1.00.07";
             // 
             // lblProdVersion
             // 
