@@ -38,7 +38,7 @@ namespace InternetExplorerLockdown
         private CheckBox chkNoOpenDialog;
         private CheckBox chkNoPrinting;
         private CheckBox chkNoDownloads;
-        private GroupBox groupBox1;
+        private GroupBox grpLayout;
         private CheckBox chkNoMenuBar;
         private CheckBox chkLockBarMenu;
         private CheckBox chkNoNavigation;
@@ -125,7 +125,7 @@ namespace InternetExplorerLockdown
             chkNoOpenDialog = new CheckBox();
             chkNoPrinting = new CheckBox();
             chkNoDownloads = new CheckBox();
-            groupBox1 = new GroupBox();
+            grpLayout = new GroupBox();
             chkNoClose = new CheckBox();
             chkNoMenuBar = new CheckBox();
             chkLockBarMenu = new CheckBox();
@@ -155,7 +155,7 @@ namespace InternetExplorerLockdown
             tabsIELockdown.SuspendLayout();
             tabCustomizations.SuspendLayout();
             grpOther.SuspendLayout();
-            groupBox1.SuspendLayout();
+            grpLayout.SuspendLayout();
             tabAllowedLinks.SuspendLayout();
             tabAbout.SuspendLayout();
             ((ISupportInitialize)picAlnenixLogo).BeginInit();
@@ -274,7 +274,7 @@ namespace InternetExplorerLockdown
             // 
             tabCustomizations.Controls.Add(btnCreateKioskShortcut);
             tabCustomizations.Controls.Add(grpOther);
-            tabCustomizations.Controls.Add(groupBox1);
+            tabCustomizations.Controls.Add(grpLayout);
             tabCustomizations.Controls.Add(lblHomepageURL);
             tabCustomizations.Controls.Add(txtHomepageURL);
             tabCustomizations.Location = new Point(4, 22);
@@ -376,23 +376,23 @@ namespace InternetExplorerLockdown
             chkNoDownloads.UseVisualStyleBackColor = true;
             chkNoDownloads.CheckedChanged += new EventHandler(chkNoDownloads_CheckedChanged);
             // 
-            // groupBox1
+            // grpLayout
             // 
-            groupBox1.Controls.Add(chkNoClose);
-            groupBox1.Controls.Add(chkNoMenuBar);
-            groupBox1.Controls.Add(chkLockBarMenu);
-            groupBox1.Controls.Add(chkNoNavigation);
-            groupBox1.Controls.Add(chkNoFavoritesBar);
-            groupBox1.Controls.Add(chkNoCommandBar);
-            groupBox1.Controls.Add(chkNoTabs);
-            groupBox1.Controls.Add(chkNoStatusBar);
-            groupBox1.Controls.Add(chkNoSearchBar);
-            groupBox1.Location = new Point(9, 44);
-            groupBox1.Name = "groupBox1";
-            groupBox1.Size = new Size(256, 161);
-            groupBox1.TabIndex = 16;
-            groupBox1.TabStop = false;
-            groupBox1.Text = "Layout Options";
+            grpLayout.Controls.Add(chkNoClose);
+            grpLayout.Controls.Add(chkNoMenuBar);
+            grpLayout.Controls.Add(chkLockBarMenu);
+            grpLayout.Controls.Add(chkNoNavigation);
+            grpLayout.Controls.Add(chkNoFavoritesBar);
+            grpLayout.Controls.Add(chkNoCommandBar);
+            grpLayout.Controls.Add(chkNoTabs);
+            grpLayout.Controls.Add(chkNoStatusBar);
+            grpLayout.Controls.Add(chkNoSearchBar);
+            grpLayout.Location = new Point(9, 44);
+            grpLayout.Name = "grpLayout";
+            grpLayout.Size = new Size(256, 161);
+            grpLayout.TabIndex = 16;
+            grpLayout.TabStop = false;
+            grpLayout.Text = "Layout Options";
             // 
             // chkNoClose
             // 
@@ -701,8 +701,8 @@ namespace InternetExplorerLockdown
             tabCustomizations.PerformLayout();
             grpOther.ResumeLayout(false);
             grpOther.PerformLayout();
-            groupBox1.ResumeLayout(false);
-            groupBox1.PerformLayout();
+            grpLayout.ResumeLayout(false);
+            grpLayout.PerformLayout();
             tabAllowedLinks.ResumeLayout(false);
             tabAllowedLinks.PerformLayout();
             tabAbout.ResumeLayout(false);
