@@ -62,8 +62,8 @@ namespace InternetExplorerLockdown
         private PictureBox picAlnenixLogo;
         private Label lblBuild;
         private Label lblProdVersion;
-        private Label txtProductName;
-        private Label txtAboutCopyright;
+        private Label lblProductName;
+        private Label lblAboutCopyright;
         public static string IE_VersionNumber = string.Empty;
         private string _AppName = "InternetExplorerLockdown";
         public string InitPassword = string.Empty;
@@ -144,8 +144,8 @@ namespace InternetExplorerLockdown
             picAlnenixLogo = new PictureBox();
             lblBuild = new Label();
             lblProdVersion = new Label();
-            txtProductName = new Label();
-            txtAboutCopyright = new Label();
+            lblProductName = new Label();
+            lblAboutCopyright = new Label();
             txtMachineID = new TextBox();
             lblMachineID = new Label();
             lblIEVerValue = new Label();
@@ -537,8 +537,8 @@ namespace InternetExplorerLockdown
             tabAbout.Controls.Add(picAlnenixLogo);
             tabAbout.Controls.Add(lblBuild);
             tabAbout.Controls.Add(lblProdVersion);
-            tabAbout.Controls.Add(txtProductName);
-            tabAbout.Controls.Add(txtAboutCopyright);
+            tabAbout.Controls.Add(lblProductName);
+            tabAbout.Controls.Add(lblAboutCopyright);
             tabAbout.Controls.Add(txtMachineID);
             tabAbout.Controls.Add(lblMachineID);
             tabAbout.Controls.Add(lblIEVerValue);
@@ -602,23 +602,23 @@ namespace InternetExplorerLockdown
             lblProdVersion.TabIndex = 7;
             lblProdVersion.Text = "Version 1.0";
             // 
-            // txtProductName
+            // lblProductName
             // 
-            txtProductName.AutoSize = true;
-            txtProductName.Location = new Point(119, 28);
-            txtProductName.Name = "txtProductName";
-            txtProductName.Size = new Size(137, 13);
-            txtProductName.TabIndex = 6;
-            txtProductName.Text = "Internet Explorer Lockdown";
+            lblProductName.AutoSize = true;
+            lblProductName.Location = new Point(119, 28);
+            lblProductName.Name = "lblProductName";
+            lblProductName.Size = new Size(137, 13);
+            lblProductName.TabIndex = 6;
+            lblProductName.Text = "Internet Explorer Lockdown";
             // 
-            // txtAboutCopyright
+            // lblAboutCopyright
             // 
-            txtAboutCopyright.AutoSize = true;
-            txtAboutCopyright.Location = new Point(119, 77);
-            txtAboutCopyright.Name = "txtAboutCopyright";
-            txtAboutCopyright.Size = new Size(242, 13);
-            txtAboutCopyright.TabIndex = 5;
-            txtAboutCopyright.Text = "Copyright © 2013 Alnenix, LLC. All rights reserved.";
+            lblAboutCopyright.AutoSize = true;
+            lblAboutCopyright.Location = new Point(119, 77);
+            lblAboutCopyright.Name = "lblAboutCopyright";
+            lblAboutCopyright.Size = new Size(242, 13);
+            lblAboutCopyright.TabIndex = 5;
+            lblAboutCopyright.Text = "Copyright © 2013 Alnenix, LLC. All rights reserved.";
             // 
             // txtMachineID
             // 
