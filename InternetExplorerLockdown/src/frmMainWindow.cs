@@ -824,7 +824,6 @@ namespace InternetExplorerLockdown
 
         private void applyAllowedURLList()
         {
-            int iRestrictedURLItemCount = lstNonRestrictedURLs.Items.Count;
             // Clear the previous registry entries first
             try
             {
