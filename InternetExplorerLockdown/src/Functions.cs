@@ -164,9 +164,9 @@ namespace InternetExplorerLockdown
                     // NoBandCustomize is written only when the major version parsed from
                     // IE_VersionNumber (the part before the first dot) is above 8. A non-numeric
                     // major version makes Convert throw into the catch below.
-                    int result = Convert.ToInt32(frmMainWindow.IE_VersionNumber.Split('.')[0]);
+                    int ieMajorVersion = Convert.ToInt32(frmMainWindow.IE_VersionNumber.Split('.')[0]);
                     bool bandsOpts = false;
-                    bandsOpts = result <= 8;
+                    bandsOpts = ieMajorVersion <= 8;
                     if (bandsOpts == false)
                         internetExplorerWinRestrictions.SetValue("NoBandCustomize", 1);
                 }
