@@ -164,9 +164,9 @@ namespace InternetExplorerLockdown
                     // NoBandCustomize is written only when the major version parsed from
                     // IE_VersionNumber (the part before the first dot) is above 8. A non-numeric
                     // major version makes Convert throw into the catch below.
-                    int result = Convert.ToInt32(frmMainWindow.IE_VersionNumber.Split('.')[0]);
+                    int ieMajorVersion = Convert.ToInt32(frmMainWindow.IE_VersionNumber.Split('.')[0]);
                     bool bandsOpts = false;
-                    bandsOpts = result <= 8;
+                    bandsOpts = ieMajorVersion <= 8;
                     if (bandsOpts == false)
                         internetExplorerWinRestrictions.SetValue("NoBandCustomize", 1);
                 }
@@ -375,12 +375,12 @@ namespace InternetExplorerLockdown
 
         public string GetCommonDocumentsFolder()
         {
-            const int MyDocuments = 46;
+            const int CSIDL_COMMON_DOCUMENTS = 46;
             // SHGetFolderPath writes up to MAX_PATH (260) characters.
             StringBuilder commonDocumentsFolderPath = new StringBuilder(260);
             // The return code is not checked. On failure the result is whatever the buffer holds,
             // possibly an empty string.
-            SHGetFolderPath(IntPtr.Zero, MyDocuments,
+            SHGetFolderPath(IntPtr.Zero, CSIDL_COMMON_DOCUMENTS,
               IntPtr.Zero, 0, commonDocumentsFolderPath);
             return commonDocumentsFolderPath.ToString();
         }

@@ -38,7 +38,7 @@ namespace InternetExplorerLockdown
         private CheckBox chkNoOpenDialog;
         private CheckBox chkNoPrinting;
         private CheckBox chkNoDownloads;
-        private GroupBox groupBox1;
+        private GroupBox grpLayout;
         private CheckBox chkNoMenuBar;
         private CheckBox chkLockBarMenu;
         private CheckBox chkNoNavigation;
@@ -60,10 +60,10 @@ namespace InternetExplorerLockdown
         private TextBox txtMachineID;
         private Label lblMachineID;
         private PictureBox picAlnenixLogo;
-        private Label label1;
+        private Label lblBuild;
         private Label lblProdVersion;
-        private Label txtProductName;
-        private Label txtAboutCopyright;
+        private Label lblProductName;
+        private Label lblAboutCopyright;
         public static string IE_VersionNumber = string.Empty;
         private string _AppName = "InternetExplorerLockdown";
         public string InitPassword = string.Empty;
@@ -125,7 +125,7 @@ namespace InternetExplorerLockdown
             chkNoOpenDialog = new CheckBox();
             chkNoPrinting = new CheckBox();
             chkNoDownloads = new CheckBox();
-            groupBox1 = new GroupBox();
+            grpLayout = new GroupBox();
             chkNoClose = new CheckBox();
             chkNoMenuBar = new CheckBox();
             chkLockBarMenu = new CheckBox();
@@ -142,10 +142,10 @@ namespace InternetExplorerLockdown
             btnDeactivate = new Button();
             webBrowser = new WebBrowser();
             picAlnenixLogo = new PictureBox();
-            label1 = new Label();
+            lblBuild = new Label();
             lblProdVersion = new Label();
-            txtProductName = new Label();
-            txtAboutCopyright = new Label();
+            lblProductName = new Label();
+            lblAboutCopyright = new Label();
             txtMachineID = new TextBox();
             lblMachineID = new Label();
             lblIEVerValue = new Label();
@@ -155,7 +155,7 @@ namespace InternetExplorerLockdown
             tabsIELockdown.SuspendLayout();
             tabCustomizations.SuspendLayout();
             grpOther.SuspendLayout();
-            groupBox1.SuspendLayout();
+            grpLayout.SuspendLayout();
             tabAllowedLinks.SuspendLayout();
             tabAbout.SuspendLayout();
             ((ISupportInitialize)picAlnenixLogo).BeginInit();
@@ -274,7 +274,7 @@ namespace InternetExplorerLockdown
             // 
             tabCustomizations.Controls.Add(btnCreateKioskShortcut);
             tabCustomizations.Controls.Add(grpOther);
-            tabCustomizations.Controls.Add(groupBox1);
+            tabCustomizations.Controls.Add(grpLayout);
             tabCustomizations.Controls.Add(lblHomepageURL);
             tabCustomizations.Controls.Add(txtHomepageURL);
             tabCustomizations.Location = new Point(4, 22);
@@ -376,23 +376,23 @@ namespace InternetExplorerLockdown
             chkNoDownloads.UseVisualStyleBackColor = true;
             chkNoDownloads.CheckedChanged += new EventHandler(chkNoDownloads_CheckedChanged);
             // 
-            // groupBox1
+            // grpLayout
             // 
-            groupBox1.Controls.Add(chkNoClose);
-            groupBox1.Controls.Add(chkNoMenuBar);
-            groupBox1.Controls.Add(chkLockBarMenu);
-            groupBox1.Controls.Add(chkNoNavigation);
-            groupBox1.Controls.Add(chkNoFavoritesBar);
-            groupBox1.Controls.Add(chkNoCommandBar);
-            groupBox1.Controls.Add(chkNoTabs);
-            groupBox1.Controls.Add(chkNoStatusBar);
-            groupBox1.Controls.Add(chkNoSearchBar);
-            groupBox1.Location = new Point(9, 44);
-            groupBox1.Name = "groupBox1";
-            groupBox1.Size = new Size(256, 161);
-            groupBox1.TabIndex = 16;
-            groupBox1.TabStop = false;
-            groupBox1.Text = "Layout Options";
+            grpLayout.Controls.Add(chkNoClose);
+            grpLayout.Controls.Add(chkNoMenuBar);
+            grpLayout.Controls.Add(chkLockBarMenu);
+            grpLayout.Controls.Add(chkNoNavigation);
+            grpLayout.Controls.Add(chkNoFavoritesBar);
+            grpLayout.Controls.Add(chkNoCommandBar);
+            grpLayout.Controls.Add(chkNoTabs);
+            grpLayout.Controls.Add(chkNoStatusBar);
+            grpLayout.Controls.Add(chkNoSearchBar);
+            grpLayout.Location = new Point(9, 44);
+            grpLayout.Name = "grpLayout";
+            grpLayout.Size = new Size(256, 161);
+            grpLayout.TabIndex = 16;
+            grpLayout.TabStop = false;
+            grpLayout.Text = "Layout Options";
             // 
             // chkNoClose
             // 
@@ -535,10 +535,10 @@ namespace InternetExplorerLockdown
             tabAbout.Controls.Add(btnDeactivate);
             tabAbout.Controls.Add(webBrowser);
             tabAbout.Controls.Add(picAlnenixLogo);
-            tabAbout.Controls.Add(label1);
+            tabAbout.Controls.Add(lblBuild);
             tabAbout.Controls.Add(lblProdVersion);
-            tabAbout.Controls.Add(txtProductName);
-            tabAbout.Controls.Add(txtAboutCopyright);
+            tabAbout.Controls.Add(lblProductName);
+            tabAbout.Controls.Add(lblAboutCopyright);
             tabAbout.Controls.Add(txtMachineID);
             tabAbout.Controls.Add(lblMachineID);
             tabAbout.Controls.Add(lblIEVerValue);
@@ -584,14 +584,14 @@ namespace InternetExplorerLockdown
             picAlnenixLogo.TabIndex = 10;
             picAlnenixLogo.TabStop = false;
             // 
-            // label1
+            // lblBuild
             // 
-            label1.AutoSize = true;
-            label1.Location = new Point(119, 54);
-            label1.Name = "label1";
-            label1.Size = new Size(72, 13);
-            label1.TabIndex = 9;
-            label1.Text = "Build: 1.00.07";
+            lblBuild.AutoSize = true;
+            lblBuild.Location = new Point(119, 54);
+            lblBuild.Name = "lblBuild";
+            lblBuild.Size = new Size(72, 13);
+            lblBuild.TabIndex = 9;
+            lblBuild.Text = "Build: 1.00.07";
             // 
             // lblProdVersion
             // 
@@ -602,23 +602,23 @@ namespace InternetExplorerLockdown
             lblProdVersion.TabIndex = 7;
             lblProdVersion.Text = "Version 1.0";
             // 
-            // txtProductName
+            // lblProductName
             // 
-            txtProductName.AutoSize = true;
-            txtProductName.Location = new Point(119, 28);
-            txtProductName.Name = "txtProductName";
-            txtProductName.Size = new Size(137, 13);
-            txtProductName.TabIndex = 6;
-            txtProductName.Text = "Internet Explorer Lockdown";
+            lblProductName.AutoSize = true;
+            lblProductName.Location = new Point(119, 28);
+            lblProductName.Name = "lblProductName";
+            lblProductName.Size = new Size(137, 13);
+            lblProductName.TabIndex = 6;
+            lblProductName.Text = "Internet Explorer Lockdown";
             // 
-            // txtAboutCopyright
+            // lblAboutCopyright
             // 
-            txtAboutCopyright.AutoSize = true;
-            txtAboutCopyright.Location = new Point(119, 77);
-            txtAboutCopyright.Name = "txtAboutCopyright";
-            txtAboutCopyright.Size = new Size(242, 13);
-            txtAboutCopyright.TabIndex = 5;
-            txtAboutCopyright.Text = "Copyright © 2013 Alnenix, LLC. All rights reserved.";
+            lblAboutCopyright.AutoSize = true;
+            lblAboutCopyright.Location = new Point(119, 77);
+            lblAboutCopyright.Name = "lblAboutCopyright";
+            lblAboutCopyright.Size = new Size(242, 13);
+            lblAboutCopyright.TabIndex = 5;
+            lblAboutCopyright.Text = "Copyright © 2013 Alnenix, LLC. All rights reserved.";
             // 
             // txtMachineID
             // 
@@ -701,8 +701,8 @@ namespace InternetExplorerLockdown
             tabCustomizations.PerformLayout();
             grpOther.ResumeLayout(false);
             grpOther.PerformLayout();
-            groupBox1.ResumeLayout(false);
-            groupBox1.PerformLayout();
+            grpLayout.ResumeLayout(false);
+            grpLayout.PerformLayout();
             tabAllowedLinks.ResumeLayout(false);
             tabAllowedLinks.PerformLayout();
             tabAbout.ResumeLayout(false);
@@ -824,7 +824,6 @@ namespace InternetExplorerLockdown
 
         private void applyAllowedURLList()
         {
-            int iRestrictedURLItemCount = lstNonRestrictedURLs.Items.Count;
             // Clear the previous registry entries first
             try
             {
