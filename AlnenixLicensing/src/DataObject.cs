@@ -260,10 +260,10 @@ namespace Alnenix.Licensing
         private static AuthenticationService.AuthenticationServiceSoapClient GetAuthSvcSoapClient()
         {
             AuthenticationService.AuthenticationServiceSoapClient webServiceClient = null;
-            string endpointUrl = "AuthenticationServiceEndPoint";
-            if (Alnenix.Utilities.ConfigurationUtils.ConfigDefinesEndPoint(endpointUrl))
+            string endpointName = "AuthenticationServiceEndPoint";
+            if (Alnenix.Utilities.ConfigurationUtils.ConfigDefinesEndPoint(endpointName))
             {
-                webServiceClient = new AuthenticationService.AuthenticationServiceSoapClient(endpointUrl);
+                webServiceClient = new AuthenticationService.AuthenticationServiceSoapClient(endpointName);
             }
             else
             {
