@@ -505,15 +505,15 @@ namespace Alnenix.Licensing.Client
 
             try
             {
-                var xregSvc = new RegistrationService();
+                var regSvc = new RegistrationService();
 
                 //// use any proxy settings found in the app.config
-                if (RegistrationAdmin.IsProxyServerInUse(xregSvc.Url))
+                if (RegistrationAdmin.IsProxyServerInUse(regSvc.Url))
                 {
-                    xregSvc.Proxy = RegistrationAdmin.GetProxyInUse(xregSvc.Url);
+                    regSvc.Proxy = RegistrationAdmin.GetProxyInUse(regSvc.Url);
                 }
 
-                response = xregSvc.Register(encriptedRequest);
+                response = regSvc.Register(encriptedRequest);
             }
             catch (SoapException ex)
             {
@@ -651,15 +651,15 @@ namespace Alnenix.Licensing.Client
 
             try
             {
-                var xregSvc = new RegistrationService();
+                var regSvc = new RegistrationService();
 
                 //// use any proxy settings found in the app.config
-                if (RegistrationAdmin.IsProxyServerInUse(xregSvc.Url))
+                if (RegistrationAdmin.IsProxyServerInUse(regSvc.Url))
                 {
-                    xregSvc.Proxy = RegistrationAdmin.GetProxyInUse(xregSvc.Url);
+                    regSvc.Proxy = RegistrationAdmin.GetProxyInUse(regSvc.Url);
                 }
 
-                xregSvc.Unregister(encriptedRequest);
+                regSvc.Unregister(encriptedRequest);
             }
             catch (SoapException ex)
             {
