@@ -138,7 +138,7 @@ namespace Alnenix.SecureLockdown.Utilities
                 }
 
                 RegistryKey cuPoliciesMainKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Policies\\Microsoft\\Edge");
-                RegistryKey cuPoliciesF12Key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\Main");
+                RegistryKey cuMicrosoftEdgeMainKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\Main");
                 RegistryKey cuPrivacyPolKey = Registry.CurrentUser.CreateSubKey("Software\\Policies\\Microsoft\\MicrosoftEdge\\Privacy");
                 RegistryKey cuSearchScopesKey = Registry.CurrentUser.CreateSubKey("Software\\Policies\\Microsoft\\MicrosoftEdge\\SearchScopes");
 
@@ -172,14 +172,14 @@ namespace Alnenix.SecureLockdown.Utilities
                 if (General.GetRegVal<bool>(_slKey, "NoInPrivateMode"))
                 {
                     cuPoliciesMainKey.SetValue("InPrivateModeAvailability", 1, RegistryValueKind.DWord);
-                    cuPoliciesF12Key.SetValue("AllowInPrivate", 0, RegistryValueKind.DWord);
+                    cuMicrosoftEdgeMainKey.SetValue("AllowInPrivate", 0, RegistryValueKind.DWord);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoAutoFill"))
-                    cuPoliciesF12Key.SetValue("Use FormSuggest", 0, RegistryValueKind.DWord);
+                    cuMicrosoftEdgeMainKey.SetValue("Use FormSuggest", 0, RegistryValueKind.DWord);
 
                 if (General.GetRegVal<bool>(_slKey, "NoHistory"))
-                    cuPoliciesF12Key.SetValue("AllowSavingHistory", 0, RegistryValueKind.DWord);
+                    cuMicrosoftEdgeMainKey.SetValue("AllowSavingHistory", 0, RegistryValueKind.DWord);
 
                 if (General.GetRegVal<bool>(_slKey, "ResetEdge"))
                 {
@@ -247,7 +247,7 @@ namespace Alnenix.SecureLockdown.Utilities
                 // The keys are closed only after the URL lists are written. An exception above
                 // leaves them open.
                 cuPoliciesMainKey.Close();
-                cuPoliciesF12Key.Close();
+                cuMicrosoftEdgeMainKey.Close();
                 cuPrivacyPolKey.Close();
                 cuSearchScopesKey.Close();
             }
