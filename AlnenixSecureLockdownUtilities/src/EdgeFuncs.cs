@@ -342,13 +342,13 @@ namespace Alnenix.SecureLockdown.Utilities
                 return;
             }
 
-            string _PolKeyString1 = "SOFTWARE\\Policies\\Microsoft\\Edge";
-            string _PolKeyString2 = "SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\F12";
-            string _PolKeyString3 = "SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\Main";
-            string _PolKeyString4 = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Privacy";
-            string _PolKeyString5 = "Software\\Policies\\Microsoft\\MicrosoftEdge\\SearchScopes";
-            string _PolKeyString6 = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Internet Settings";
-            string _PolKeyString7 = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Extensions";
+            string _PolKeyEdge = "SOFTWARE\\Policies\\Microsoft\\Edge";
+            string _PolKeyF12 = "SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\F12";
+            string _PolKeyMain = "SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\Main";
+            string _PolKeyPrivacy = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Privacy";
+            string _PolKeySearchScopes = "Software\\Policies\\Microsoft\\MicrosoftEdge\\SearchScopes";
+            string _PolKeyInternetSettings = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Internet Settings";
+            string _PolKeyExtensions = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Extensions";
 
             // The DWORD values are queued on this object first. The file is then loaded and saved
             // in one go at the end of the enable branch.
@@ -357,98 +357,98 @@ namespace Alnenix.SecureLockdown.Utilities
             if (state == "enable")
             {
                 // Developer tools are set in both the MicrosoftEdge\F12 key and the Edge key.
-                polMachine.SetDWORDValue(_PolKeyString2, "AllowDeveloperTools", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "DeveloperToolsAvailability", 2);
-                polMachine.SetDWORDValue(_PolKeyString1, "DisableScreenshots", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "BackgroundModeEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "BrowserGuestModeEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "BrowserAddProfileEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "BlockExternalExtensions", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "WebCaptureEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "EdgeCollectionsEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "UserFeedbackAllowed", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "ConfigureShare", 1);
-                polMachine.SetDWORDValue(_PolKeyString1, "FamilySafetySettingsEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "MathSolverEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "EnableMediaRouter", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "PinningWizardAllowed", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "TaskManagerEndProcessEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "SmartScreenEnabled", 1);
+                polMachine.SetDWORDValue(_PolKeyF12, "AllowDeveloperTools", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "DeveloperToolsAvailability", 2);
+                polMachine.SetDWORDValue(_PolKeyEdge, "DisableScreenshots", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "BackgroundModeEnabled", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "BrowserGuestModeEnabled", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "BrowserAddProfileEnabled", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "BlockExternalExtensions", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "WebCaptureEnabled", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "EdgeCollectionsEnabled", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "UserFeedbackAllowed", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "ConfigureShare", 1);
+                polMachine.SetDWORDValue(_PolKeyEdge, "FamilySafetySettingsEnabled", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "MathSolverEnabled", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "EnableMediaRouter", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "PinningWizardAllowed", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "TaskManagerEndProcessEnabled", 0);
+                polMachine.SetDWORDValue(_PolKeyEdge, "SmartScreenEnabled", 1);
 
                 if (General.GetRegVal<bool>(_slKey, "InPrivateMode") && !General.GetRegVal<bool>(_slKey, "KioskPublicMode"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString1, "InPrivateModeAvailability", 2);
-                    polMachine.SetDWORDValue(_PolKeyString1, "ForceEphemeralProfiles", 1);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "InPrivateModeAvailability", 2);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "ForceEphemeralProfiles", 1);
                 }
 
                 // Runs after the InPrivate block, so availability 1 wins when both options are
                 // saved.
                 if (General.GetRegVal<bool>(_slKey, "NoInPrivateMode"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString1, "InPrivateModeAvailability", 1);
-                    polMachine.SetDWORDValue(_PolKeyString3, "AllowInPrivate", 0);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "InPrivateModeAvailability", 1);
+                    polMachine.SetDWORDValue(_PolKeyMain, "AllowInPrivate", 0);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoAutoFill"))
-                    polMachine.SetDWORDValue(_PolKeyString3, "Use FormSuggest", 0);
+                    polMachine.SetDWORDValue(_PolKeyMain, "Use FormSuggest", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoHistory"))
-                    polMachine.SetDWORDValue(_PolKeyString3, "AllowSavingHistory", 0);
+                    polMachine.SetDWORDValue(_PolKeyMain, "AllowSavingHistory", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "ResetEdge"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString4, "ClearBrowsingHistoryOnExit", 1);
-                    polMachine.SetDWORDValue(_PolKeyString1, "ClearBrowsingDataOnExit", 1);
-                    polMachine.SetDWORDValue(_PolKeyString1, "KioskDeleteDownloadsOnExit", 1);
+                    polMachine.SetDWORDValue(_PolKeyPrivacy, "ClearBrowsingHistoryOnExit", 1);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "ClearBrowsingDataOnExit", 1);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "KioskDeleteDownloadsOnExit", 1);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoExtensions"))
-                    polMachine.SetDWORDValue(_PolKeyString7, "ExtensionsEnabled", 0);
+                    polMachine.SetDWORDValue(_PolKeyExtensions, "ExtensionsEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoOpenDialog"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "AllowFileSelectionDialogs", 0);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "AllowFileSelectionDialogs", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoPrinting"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "PrintingEnabled", 0);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "PrintingEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoDownloads"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "DownloadRestrictions", 3);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "DownloadRestrictions", 3);
 
                 if (General.GetRegVal<bool>(_slKey, "SafeBrowsing"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString1, "ForceBingSafeSearch", 2);
-                    polMachine.SetDWORDValue(_PolKeyString1, "ForceGoogleSafeSearch", 1);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "ForceBingSafeSearch", 2);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "ForceGoogleSafeSearch", 1);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoSavePasswords"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "PasswordManagerEnabled", 0);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "PasswordManagerEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoEdgeLogin"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "BrowserSignin", 0);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "BrowserSignin", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoAddressBarSearch"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString5, "ShowSearchSuggestionsGlobal", 0);
-                    polMachine.SetDWORDValue(_PolKeyString1, "AddressBarMicrosoftSearchInBingProviderEnabled", 0);
-                    polMachine.SetDWORDValue(_PolKeyString1, "SearchSuggestEnabled", 0);
+                    polMachine.SetDWORDValue(_PolKeySearchScopes, "ShowSearchSuggestionsGlobal", 0);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "AddressBarMicrosoftSearchInBingProviderEnabled", 0);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "SearchSuggestEnabled", 0);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "KioskPublicMode") && General.GetRegVal<bool>(_slKey, "NoEditAddressBar"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "KioskAddressBarEditingEnabled", 0);
+                    polMachine.SetDWORDValue(_PolKeyEdge, "KioskAddressBarEditingEnabled", 0);
 
                 if (!General.GetRegVal<bool>(_slKey, "KioskMode"))
                 {
                     if (General.GetRegVal<bool>(_slKey, "NoFullscreen"))
-                        polMachine.SetDWORDValue(_PolKeyString1, "FullscreenAllowed", 0);
+                        polMachine.SetDWORDValue(_PolKeyEdge, "FullscreenAllowed", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoFavoritesBar"))
-                        polMachine.SetDWORDValue(_PolKeyString1, "FavoritesBarEnabled", 0);
+                        polMachine.SetDWORDValue(_PolKeyEdge, "FavoritesBarEnabled", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoEditFavorites"))
-                        polMachine.SetDWORDValue(_PolKeyString1, "EditFavoritesEnabled", 0);
+                        polMachine.SetDWORDValue(_PolKeyEdge, "EditFavoritesEnabled", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoHomeButton"))
-                        polMachine.SetDWORDValue(_PolKeyString1, "ShowHomeButton", 0);
+                        polMachine.SetDWORDValue(_PolKeyEdge, "ShowHomeButton", 0);
                 }
 
                 // The file is saved here, before the URL lists are added. Each list method below
