@@ -352,109 +352,109 @@ namespace Alnenix.SecureLockdown.Utilities
 
             // The DWORD values are queued on this object first. The file is then loaded and saved
             // in one go at the end of the enable branch.
-            PolFile polMachine = new PolFile();
+            PolFile polFile = new PolFile();
 
             if (state == "enable")
             {
                 // Developer tools are set in both the MicrosoftEdge\F12 key and the Edge key.
-                polMachine.SetDWORDValue(_PolKeyF12, "AllowDeveloperTools", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "DeveloperToolsAvailability", 2);
-                polMachine.SetDWORDValue(_PolKeyEdge, "DisableScreenshots", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "BackgroundModeEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "BrowserGuestModeEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "BrowserAddProfileEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "BlockExternalExtensions", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "WebCaptureEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "EdgeCollectionsEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "UserFeedbackAllowed", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "ConfigureShare", 1);
-                polMachine.SetDWORDValue(_PolKeyEdge, "FamilySafetySettingsEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "MathSolverEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "EnableMediaRouter", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "PinningWizardAllowed", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "TaskManagerEndProcessEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyEdge, "SmartScreenEnabled", 1);
+                polFile.SetDWORDValue(_PolKeyF12, "AllowDeveloperTools", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "DeveloperToolsAvailability", 2);
+                polFile.SetDWORDValue(_PolKeyEdge, "DisableScreenshots", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "BackgroundModeEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "BrowserGuestModeEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "BrowserAddProfileEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "BlockExternalExtensions", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "WebCaptureEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "EdgeCollectionsEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "UserFeedbackAllowed", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "ConfigureShare", 1);
+                polFile.SetDWORDValue(_PolKeyEdge, "FamilySafetySettingsEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "MathSolverEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "EnableMediaRouter", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "PinningWizardAllowed", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "TaskManagerEndProcessEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "SmartScreenEnabled", 1);
 
                 if (General.GetRegVal<bool>(_slKey, "InPrivateMode") && !General.GetRegVal<bool>(_slKey, "KioskPublicMode"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyEdge, "InPrivateModeAvailability", 2);
-                    polMachine.SetDWORDValue(_PolKeyEdge, "ForceEphemeralProfiles", 1);
+                    polFile.SetDWORDValue(_PolKeyEdge, "InPrivateModeAvailability", 2);
+                    polFile.SetDWORDValue(_PolKeyEdge, "ForceEphemeralProfiles", 1);
                 }
 
                 // Runs after the InPrivate block, so availability 1 wins when both options are
                 // saved.
                 if (General.GetRegVal<bool>(_slKey, "NoInPrivateMode"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyEdge, "InPrivateModeAvailability", 1);
-                    polMachine.SetDWORDValue(_PolKeyMain, "AllowInPrivate", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "InPrivateModeAvailability", 1);
+                    polFile.SetDWORDValue(_PolKeyMain, "AllowInPrivate", 0);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoAutoFill"))
-                    polMachine.SetDWORDValue(_PolKeyMain, "Use FormSuggest", 0);
+                    polFile.SetDWORDValue(_PolKeyMain, "Use FormSuggest", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoHistory"))
-                    polMachine.SetDWORDValue(_PolKeyMain, "AllowSavingHistory", 0);
+                    polFile.SetDWORDValue(_PolKeyMain, "AllowSavingHistory", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "ResetEdge"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyPrivacy, "ClearBrowsingHistoryOnExit", 1);
-                    polMachine.SetDWORDValue(_PolKeyEdge, "ClearBrowsingDataOnExit", 1);
-                    polMachine.SetDWORDValue(_PolKeyEdge, "KioskDeleteDownloadsOnExit", 1);
+                    polFile.SetDWORDValue(_PolKeyPrivacy, "ClearBrowsingHistoryOnExit", 1);
+                    polFile.SetDWORDValue(_PolKeyEdge, "ClearBrowsingDataOnExit", 1);
+                    polFile.SetDWORDValue(_PolKeyEdge, "KioskDeleteDownloadsOnExit", 1);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoExtensions"))
-                    polMachine.SetDWORDValue(_PolKeyExtensions, "ExtensionsEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyExtensions, "ExtensionsEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoOpenDialog"))
-                    polMachine.SetDWORDValue(_PolKeyEdge, "AllowFileSelectionDialogs", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "AllowFileSelectionDialogs", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoPrinting"))
-                    polMachine.SetDWORDValue(_PolKeyEdge, "PrintingEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "PrintingEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoDownloads"))
-                    polMachine.SetDWORDValue(_PolKeyEdge, "DownloadRestrictions", 3);
+                    polFile.SetDWORDValue(_PolKeyEdge, "DownloadRestrictions", 3);
 
                 if (General.GetRegVal<bool>(_slKey, "SafeBrowsing"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyEdge, "ForceBingSafeSearch", 2);
-                    polMachine.SetDWORDValue(_PolKeyEdge, "ForceGoogleSafeSearch", 1);
+                    polFile.SetDWORDValue(_PolKeyEdge, "ForceBingSafeSearch", 2);
+                    polFile.SetDWORDValue(_PolKeyEdge, "ForceGoogleSafeSearch", 1);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoSavePasswords"))
-                    polMachine.SetDWORDValue(_PolKeyEdge, "PasswordManagerEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "PasswordManagerEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoEdgeLogin"))
-                    polMachine.SetDWORDValue(_PolKeyEdge, "BrowserSignin", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "BrowserSignin", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoAddressBarSearch"))
                 {
-                    polMachine.SetDWORDValue(_PolKeySearchScopes, "ShowSearchSuggestionsGlobal", 0);
-                    polMachine.SetDWORDValue(_PolKeyEdge, "AddressBarMicrosoftSearchInBingProviderEnabled", 0);
-                    polMachine.SetDWORDValue(_PolKeyEdge, "SearchSuggestEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeySearchScopes, "ShowSearchSuggestionsGlobal", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "AddressBarMicrosoftSearchInBingProviderEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "SearchSuggestEnabled", 0);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "KioskPublicMode") && General.GetRegVal<bool>(_slKey, "NoEditAddressBar"))
-                    polMachine.SetDWORDValue(_PolKeyEdge, "KioskAddressBarEditingEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "KioskAddressBarEditingEnabled", 0);
 
                 if (!General.GetRegVal<bool>(_slKey, "KioskMode"))
                 {
                     if (General.GetRegVal<bool>(_slKey, "NoFullscreen"))
-                        polMachine.SetDWORDValue(_PolKeyEdge, "FullscreenAllowed", 0);
+                        polFile.SetDWORDValue(_PolKeyEdge, "FullscreenAllowed", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoFavoritesBar"))
-                        polMachine.SetDWORDValue(_PolKeyEdge, "FavoritesBarEnabled", 0);
+                        polFile.SetDWORDValue(_PolKeyEdge, "FavoritesBarEnabled", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoEditFavorites"))
-                        polMachine.SetDWORDValue(_PolKeyEdge, "EditFavoritesEnabled", 0);
+                        polFile.SetDWORDValue(_PolKeyEdge, "EditFavoritesEnabled", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoHomeButton"))
-                        polMachine.SetDWORDValue(_PolKeyEdge, "ShowHomeButton", 0);
+                        polFile.SetDWORDValue(_PolKeyEdge, "ShowHomeButton", 0);
                 }
 
                 // The file is saved here, before the URL lists are added. Each list method below
                 // loads and saves the file again on its own.
-                polMachine.LoadFile(_lgpPath);
-                polMachine.SaveFile(_lgpPath);
+                polFile.LoadFile(_lgpPath);
+                polFile.SaveFile(_lgpPath);
 
                 // The order matters as on Home. The base list writes first, and its returned count
                 // is where the extra entries start.
