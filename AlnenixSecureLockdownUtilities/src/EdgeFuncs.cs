@@ -498,12 +498,12 @@ namespace Alnenix.SecureLockdown.Utilities
                     return 0;
 
                 string _blocklistPolKey = "Software\\Policies\\Microsoft\\Edge\\URLBlocklist";
-                PolFile poluName = new PolFile();
-                poluName.SetStringValue(_blocklistPolKey, "1", "http://*");
-                poluName.SetStringValue(_blocklistPolKey, "2", "https://*");
-                poluName.SetStringValue(_blocklistPolKey, "3", "ftp://*");
-                poluName.SetStringValue(_blocklistPolKey, "4", "edge://*");
-                poluName.SetStringValue(_blocklistPolKey, "5", "file://*");
+                PolFile polFile = new PolFile();
+                polFile.SetStringValue(_blocklistPolKey, "1", "http://*");
+                polFile.SetStringValue(_blocklistPolKey, "2", "https://*");
+                polFile.SetStringValue(_blocklistPolKey, "3", "ftp://*");
+                polFile.SetStringValue(_blocklistPolKey, "4", "edge://*");
+                polFile.SetStringValue(_blocklistPolKey, "5", "file://*");
 
                 string _allowedListPolKey = "Software\\Policies\\Microsoft\\Edge\\URLAllowlist";
                 string _edgeURL = string.Empty;
@@ -513,11 +513,11 @@ namespace Alnenix.SecureLockdown.Utilities
                     _edgeURL = _edgeURL.Replace("*.", string.Empty);
                     _edgeURL = _edgeURL.Replace("*", string.Empty);
 
-                    poluName.SetStringValue(_allowedListPolKey, (i + 1).ToString(), _edgeURL);
+                    polFile.SetStringValue(_allowedListPolKey, (i + 1).ToString(), _edgeURL);
                 }
 
-                poluName.LoadFile(_lgpPath);
-                poluName.SaveFile(_lgpPath);
+                polFile.LoadFile(_lgpPath);
+                polFile.SaveFile(_lgpPath);
             }
             catch
             {
@@ -870,8 +870,8 @@ namespace Alnenix.SecureLockdown.Utilities
         {
             string _blockListRootKey = "Software\\Policies\\Microsoft\\Edge\\URLBlocklist";
 
-            PolFile poluName = new PolFile();
-            poluName.LoadFile(_lgpPath);
+            PolFile polFile = new PolFile();
+            polFile.LoadFile(_lgpPath);
 
             int i = 0;
             // The order sets the value names, as in the Home copy of this list. The two lists must
@@ -895,12 +895,12 @@ namespace Alnenix.SecureLockdown.Utilities
 
             while (i < edgeURLs.Length)
             {
-                poluName.SetStringValue(_blockListRootKey, (i + 1).ToString(), edgeURLs[i]);
+                polFile.SetStringValue(_blockListRootKey, (i + 1).ToString(), edgeURLs[i]);
                 i++;
             }
 
-            poluName.SaveFile(_lgpPath);
-            return poluName.Entries.Count;
+            polFile.SaveFile(_lgpPath);
+            return polFile.Entries.Count;
         }
 
         /// <summary>
@@ -909,16 +909,16 @@ namespace Alnenix.SecureLockdown.Utilities
         /// </summary>
         private void DeleteGPEntries()
         {
-            PolFile poluName = new PolFile();
+            PolFile polFile = new PolFile();
 
-            poluName.LoadFile(_lgpPath);
+            polFile.LoadFile(_lgpPath);
             
-            foreach (Alnenix.LGP.PolEntry p in poluName.Entries)
+            foreach (Alnenix.LGP.PolEntry p in polFile.Entries)
             {
-                poluName.DeleteValue(p.KeyName, p.ValueName);
+                polFile.DeleteValue(p.KeyName, p.ValueName);
             }
 
-            poluName.SaveFile(_lgpPath);
+            polFile.SaveFile(_lgpPath);
         }
 
         /// <summary>
