@@ -839,11 +839,11 @@ namespace Alnenix.SecureLockdown.Utilities
                 PolFile polFile = new PolFile();
                 polFile.LoadFile(_lgpPath);
 
-                int _g1Len = polFile.Entries.Count;
+                int _fileEntriesLen = polFile.Entries.Count;
                 int _blockListLen = 5;
 
-                int _allowListLen = _g1Len - _blockListLen;
-                int _rootKeysLen = _g1Len + _blockListLen;
+                int _allowListLen = _fileEntriesLen - _blockListLen;
+                int _rootKeysLen = _fileEntriesLen + _blockListLen;
 
                 for (int i = 0; i < _blockListLen; i++)
                     polFile.DeleteValue(_blockListRootKey, (i + 1).ToString());
