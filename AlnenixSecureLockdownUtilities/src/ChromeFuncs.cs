@@ -439,7 +439,6 @@ namespace Alnenix.SecureLockdown.Utilities
             string keyTemp2 = @"Software\Policies\Google\Chrome\URLBlacklist";
             RegistryKey regKey = Registry.CurrentUser.CreateSubKey(keyTemp2);
 
-            General general = new General();
             int i = 0;
 
             // Both list copies in this class must stay identical and in the same order, because

@@ -541,7 +541,6 @@ namespace Alnenix.SecureLockdown.Utilities
             string _blockListWHKey = "Software\\Policies\\Microsoft\\Edge\\URLBlocklist";
             RegistryKey _eBlockListKey = Registry.CurrentUser.CreateSubKey(_blockListWHKey);
 
-            General _gen = new General();
             int _count = 0;
 
             // Each entry's position sets its value name: index 0 is "1". Inserting or reordering
