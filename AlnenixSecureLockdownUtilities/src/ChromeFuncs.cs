@@ -1399,11 +1399,11 @@ namespace Alnenix.SecureLockdown.Utilities
 
                 // The count is all entries under the forcelist key in the policy file, and values
                 // are assumed to be numbered 1..count.
-                int theLocalOrd = getGPListCount(keyTemp2);
+                int gpListCount = getGPListCount(keyTemp2);
 
-                if (theLocalOrd > 0)
+                if (gpListCount > 0)
                 {
-                    for (int i = 0; i < theLocalOrd; i++)
+                    for (int i = 0; i < gpListCount; i++)
                     {
                         if (!clearAll)
                         {
@@ -1602,13 +1602,13 @@ namespace Alnenix.SecureLockdown.Utilities
 
                 PolFile file = new PolFile();
                 file.LoadFile(_lgpPath);
-                int theLocalOrd = getGPListCount(keyTempStart2);
+                int gpListCount = getGPListCount(keyTempStart2);
 
-                if (theLocalOrd > 0)
+                if (gpListCount > 0)
                 {
                     // Earlier start-page entries are assumed to be numbered 1..count under this
                     // key.
-                    for (int i = 0; i < theLocalOrd; i++)
+                    for (int i = 0; i < gpListCount; i++)
                         file.DeleteValue(keyTempStart2, (i + 1).ToString());
                 }
 
