@@ -1674,15 +1674,12 @@ namespace Alnenix.SecureLockdown.Utilities
 
         private int getGPListCount(string regKeyPath)
         {
-            int nRetVal = 0;
             PolFile file = new PolFile();
             file.LoadFile(_lgpPath);
             regKeyPath = regKeyPath.ToLower();
             // Key names are compared case-insensitively, since the policy file may hold them with
             // any casing.
-            nRetVal = file.Entries.Count(n => n.KeyName.ToLower() == regKeyPath);
-
-            return nRetVal;
+            return file.Entries.Count(n => n.KeyName.ToLower() == regKeyPath);
         }
 
         private void setChromeDesktopMode()
