@@ -1520,9 +1520,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
         private bool extensionExistsInRegistry(string val)
         {
-            List<PolEntry> extEntryList = new List<PolEntry>();
-
-            extEntryList = GetChromeExtensionsListFromRegistry();
+            List<PolEntry> extEntryList = GetChromeExtensionsListFromRegistry();
 
             if (extEntryList != null)
             {
@@ -2039,20 +2037,19 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 try
                 {
-                    List<string> extFolders = new List<string>();
-                    extFolders = getChromeAppFolders(chromeExtensionsPath);
+                    List<string> extFolders = getChromeAppFolders(chromeExtensionsPath);
 
                     if (extFolders.Count > 0)
                     {
                         for (int i = 0; i < extFolders.Count; i++)
                         {
-                            var files = new DirectoryInfo(extFolders[i].ToString()).GetFiles("manifest.json", SearchOption.AllDirectories);
+                            var files = new DirectoryInfo(extFolders[i]).GetFiles("manifest.json", SearchOption.AllDirectories);
                             List<ChromeAppManifestFiles> appManifestFilesTempList = new List<ChromeAppManifestFiles>();
                             for (int j = 0; j < files.Count(); j++)
                             {
                                 // ExtID is the extension folder's name, which is the extension's
                                 // ID.
-                                appManifestFilesTempList.Add(new ChromeAppManifestFiles { ExtID = new DirectoryInfo(extFolders[i].ToString()).Name, ProfileName = chromeCurrentProfileName, FolderPath = files[j].FullName, CreatedDate = files[j].CreationTime });
+                                appManifestFilesTempList.Add(new ChromeAppManifestFiles { ExtID = new DirectoryInfo(extFolders[i]).Name, ProfileName = chromeCurrentProfileName, FolderPath = files[j].FullName, CreatedDate = files[j].CreationTime });
                             }
                             // Most recent manifest file
                             if (files.Count() > 0)
