@@ -961,15 +961,15 @@ namespace Alnenix.SecureLockdown.Utilities
             return true;
         }
 
-        private void cleanChromePreferenceFile(string folderPath)
+        private void cleanChromePreferenceFile(string preferenceFilePath)
         {
             eventLog.Source = "Secure Lockdown";
             string contents;
-            if (File.Exists(folderPath))
+            if (File.Exists(preferenceFilePath))
             {
                 try
                 {
-                    using (var streamReader = new StreamReader(folderPath))
+                    using (var streamReader = new StreamReader(preferenceFilePath))
                     {
                         contents = streamReader.ReadToEnd();
                     }
@@ -988,7 +988,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
                     try
                     {
-                        using (var streamWriter = new StreamWriter(folderPath))
+                        using (var streamWriter = new StreamWriter(preferenceFilePath))
                         {
                             streamWriter.Write(contents);
                             eventLog.WriteEntry("Chrome was shut down improperly. The Preference file was cleaned.", EventLogEntryType.Warning, 1196);
@@ -1009,7 +1009,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
                     try
                     {
-                        using (var streamWriter = new StreamWriter(folderPath))
+                        using (var streamWriter = new StreamWriter(preferenceFilePath))
                         {
                             streamWriter.Write(contents);
                             eventLog.WriteEntry("Chrome was shut down improperly. The Preference file was cleaned.", EventLogEntryType.Warning, 1198);
