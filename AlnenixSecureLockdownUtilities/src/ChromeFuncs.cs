@@ -906,14 +906,14 @@ namespace Alnenix.SecureLockdown.Utilities
                 return true;
 
             // Fix potential mistakes that may cause a Chrome startup error
-            string winErrReportPath = @"SOFTWARE\Google\Chrome\StabilityMetrics";
-            if (General.IsHKCURegkeyExist(winErrReportPath))
+            string stabilityMetricsPath = @"SOFTWARE\Google\Chrome\StabilityMetrics";
+            if (General.IsHKCURegkeyExist(stabilityMetricsPath))
             {
-                RegistryKey winErrReportKey = Registry.CurrentUser.CreateSubKey(winErrReportPath);
+                RegistryKey stabilityMetricsKey = Registry.CurrentUser.CreateSubKey(stabilityMetricsPath);
                 // Marks the last run as clean in the stability metrics, but only when that key
                 // already exists.
-                winErrReportKey.SetValue("user_experience_metrics.stability.exited_cleanly", 1, RegistryValueKind.DWord);
-                winErrReportKey.Close();
+                stabilityMetricsKey.SetValue("user_experience_metrics.stability.exited_cleanly", 1, RegistryValueKind.DWord);
+                stabilityMetricsKey.Close();
             }
 
             // 
