@@ -1977,23 +1977,23 @@ namespace Alnenix.SecureLockdown.Utilities
 
                 try
                 {
-                    AppListRoot myList;
-                    Profile profileTemp;
+                    AppListRoot localState;
+                    Profile profile;
 
-                    myList = JsonConvert.DeserializeObject<AppListRoot>(File.ReadAllText(localStateFilePath));
+                    localState = JsonConvert.DeserializeObject<AppListRoot>(File.ReadAllText(localStateFilePath));
                     // Profile lookup order: profile.last_used, then app_list.profile, then the
                     // first of last_active_profiles. "Default" is used when none of them is set.
-                    profileTemp = myList.profile;
+                    profile = localState.profile;
 
                     // A missing section or list is passed over.
-                    if (!String.IsNullOrEmpty(profileTemp?.last_used))
-                        return defaultChromeProfileName = profileTemp.last_used;
+                    if (!String.IsNullOrEmpty(profile?.last_used))
+                        return defaultChromeProfileName = profile.last_used;
                     
-                    if (!String.IsNullOrEmpty(myList.app_list?.profile))
-                        return defaultChromeProfileName = myList.app_list.profile;
+                    if (!String.IsNullOrEmpty(localState.app_list?.profile))
+                        return defaultChromeProfileName = localState.app_list.profile;
                     
-                    if (!String.IsNullOrEmpty(profileTemp?.last_active_profiles?[0]))
-                        return defaultChromeProfileName = profileTemp.last_active_profiles[0];
+                    if (!String.IsNullOrEmpty(profile?.last_active_profiles?[0]))
+                        return defaultChromeProfileName = profile.last_active_profiles[0];
                 }
                 catch (NullReferenceException)
                 {
