@@ -2553,12 +2553,12 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 // The file is parsed as untyped JSON so that all other preferences are written
                 // back unchanged.
-                dynamic myList = JsonConvert.DeserializeObject(File.ReadAllText(chromePreferenceFilePath));
+                dynamic preferences = JsonConvert.DeserializeObject(File.ReadAllText(chromePreferenceFilePath));
 
                 if (chromeHomepageString != string.Empty)
                 {
-                    myList["homepage_is_newtabpage"] = false;
-                    myList["homepage"] = chromeHomepageString;
+                    preferences["homepage_is_newtabpage"] = false;
+                    preferences["homepage"] = chromeHomepageString;
                 }
 
                 if (chromeHomepageStatus)
@@ -2567,29 +2567,29 @@ namespace Alnenix.SecureLockdown.Utilities
                     {
                         JArray myJarray = new JArray(allHompageEntries.ToArray());
 
-                        if (myList["session"] == null)
+                        if (preferences["session"] == null)
                         {
                             // Without a session section, one is created with restore_on_startup 4
                             // (open the URL list) and the start pages.
-                            myList["session"] = new JObject(new JProperty("restore_on_startup", 4), new JProperty("startup_urls", new JArray(myJarray)));
+                            preferences["session"] = new JObject(new JProperty("restore_on_startup", 4), new JProperty("startup_urls", new JArray(myJarray)));
                         }
-                        else if (myList["session"]["startup_urls"] == null)
+                        else if (preferences["session"]["startup_urls"] == null)
                         {
                             // A session section without startup_urls gets the start pages as its
                             // list.
-                            myList["session"]["startup_urls"] = myJarray;
+                            preferences["session"]["startup_urls"] = myJarray;
                         }
                         else
                         {
                             // Replace swaps the whole startup_urls array instead of appending.
-                            myList["session"]["startup_urls"].Merge(myJarray, new JsonMergeSettings
+                            preferences["session"]["startup_urls"].Merge(myJarray, new JsonMergeSettings
                             {
                                 MergeArrayHandling = MergeArrayHandling.Replace
                             });
                         }
                     }
                 }
-                var text = JsonConvert.SerializeObject(myList);
+                var text = JsonConvert.SerializeObject(preferences);
                 // The file is rewritten compactly, so it must not be open in a running Chrome that
                 // will overwrite it.
                 File.WriteAllText(chromePreferenceFilePath, text);
