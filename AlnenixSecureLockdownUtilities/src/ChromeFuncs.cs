@@ -2565,24 +2565,24 @@ namespace Alnenix.SecureLockdown.Utilities
                 {
                     if (allHompageEntries != null && allHompageEntries.Count > 0)
                     {
-                        JArray myJarray = new JArray(allHompageEntries.ToArray());
+                        JArray startupUrls = new JArray(allHompageEntries.ToArray());
 
                         if (preferences["session"] == null)
                         {
                             // Without a session section, one is created with restore_on_startup 4
                             // (open the URL list) and the start pages.
-                            preferences["session"] = new JObject(new JProperty("restore_on_startup", 4), new JProperty("startup_urls", new JArray(myJarray)));
+                            preferences["session"] = new JObject(new JProperty("restore_on_startup", 4), new JProperty("startup_urls", new JArray(startupUrls)));
                         }
                         else if (preferences["session"]["startup_urls"] == null)
                         {
                             // A session section without startup_urls gets the start pages as its
                             // list.
-                            preferences["session"]["startup_urls"] = myJarray;
+                            preferences["session"]["startup_urls"] = startupUrls;
                         }
                         else
                         {
                             // Replace swaps the whole startup_urls array instead of appending.
-                            preferences["session"]["startup_urls"].Merge(myJarray, new JsonMergeSettings
+                            preferences["session"]["startup_urls"].Merge(startupUrls, new JsonMergeSettings
                             {
                                 MergeArrayHandling = MergeArrayHandling.Replace
                             });
