@@ -1050,10 +1050,10 @@ namespace Alnenix.SecureLockdown.Utilities
                 regKey.SetValue("4", "chrome://*", RegistryValueKind.String);
                 regKey.SetValue("5", "file://*", RegistryValueKind.String);
 
-                var keyTemp4 = @"Software\Policies\Google\Chrome\URLWhitelist";
+                var whitelistKey = @"Software\Policies\Google\Chrome\URLWhitelist";
                 string url = string.Empty;
 
-                RegistryKey regKey4 = Registry.CurrentUser.CreateSubKey(keyTemp4);
+                RegistryKey whitelistRegKey = Registry.CurrentUser.CreateSubKey(whitelistKey);
 
                 for (int i = 0; i < urlCount; i++)
                 {
@@ -1062,10 +1062,10 @@ namespace Alnenix.SecureLockdown.Utilities
                     url = RegkeyHKCUSettings.GetValue((i + 1).ToString()).ToString();
                     url = url.Replace("*.", string.Empty);
                     url = url.Replace("*", string.Empty);
-                    regKey4.SetValue((i + 1).ToString(), url, RegistryValueKind.String);
+                    whitelistRegKey.SetValue((i + 1).ToString(), url, RegistryValueKind.String);
                 }
                 regKey.Close();
-                regKey4.Close();
+                whitelistRegKey.Close();
             }
             catch
             {
@@ -1110,7 +1110,7 @@ namespace Alnenix.SecureLockdown.Utilities
                 file.SetStringValue(keyTemp, "4", "chrome://*");
                 file.SetStringValue(keyTemp, "5", "file://*");
 
-                var keyTemp4 = @"Software\Policies\Google\Chrome\URLWhitelist";
+                var whitelistKey = @"Software\Policies\Google\Chrome\URLWhitelist";
                 string url = string.Empty;
 
                 for (int i = 0; i < urlCount; i++)
@@ -1118,13 +1118,13 @@ namespace Alnenix.SecureLockdown.Utilities
                     url = RegkeyHKCUSettings.GetValue((i + 1).ToString()).ToString();
                     url = url.Replace("*.", string.Empty);
                     url = url.Replace("*", string.Empty);
-                    file.SetStringValue(keyTemp4, (i + 1).ToString(), url);
+                    file.SetStringValue(whitelistKey, (i + 1).ToString(), url);
                 }
 
                 // One extra whitelist entry is added at URLCount+1, and the returned count
                 // includes it so the caller's entries start after it.
                 urlCount++;
-                file.SetStringValue(keyTemp4, urlCount.ToString(), "chrome-extension://oakcfomieebeghjpaddodebohcmkalje/");
+                file.SetStringValue(whitelistKey, urlCount.ToString(), "chrome-extension://oakcfomieebeghjpaddodebohcmkalje/");
 
                 // Values are set first, then the file on disk is loaded, then saved. The result
                 // depends on how LoadFile combines the loaded entries with the ones already set.
@@ -1169,16 +1169,16 @@ namespace Alnenix.SecureLockdown.Utilities
                 // Removes the five block-all entries written by setChromeAllowedURLsOnWinHome.
                 regKey.DeleteValue("5", false);
 
-                var keyTemp4 = @"Software\Policies\Google\Chrome\URLWhitelist";
-                RegistryKey regKey4 = Registry.CurrentUser.CreateSubKey(keyTemp4);
+                var whitelistKey = @"Software\Policies\Google\Chrome\URLWhitelist";
+                RegistryKey whitelistRegKey = Registry.CurrentUser.CreateSubKey(whitelistKey);
                 // Deletes one value beyond URLCount so the extra whitelist entry written by the
                 // policy-file path is removed as well.
                 urlCount++;
                 for (int i = 0; i < urlCount; i++)
-                    regKey4.DeleteValue((i + 1).ToString(), false);
+                    whitelistRegKey.DeleteValue((i + 1).ToString(), false);
 
                 regKey.Close();
-                regKey4.Close();
+                whitelistRegKey.Close();
             }
             catch
             {
