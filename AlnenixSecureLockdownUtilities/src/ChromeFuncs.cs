@@ -1589,8 +1589,8 @@ namespace Alnenix.SecureLockdown.Utilities
 
         private void setChromeHomePages()
         {
-            var keyTempStart1 = @"Software\Policies\Google\Chrome";
-            var keyTempStart2 = @"Software\Policies\Google\Chrome\RestoreOnStartupURLs";
+            var chromePoliciesKey = @"Software\Policies\Google\Chrome";
+            var startupURLsKey = @"Software\Policies\Google\Chrome\RestoreOnStartupURLs";
 
             // Delete all values
             try
@@ -1600,19 +1600,19 @@ namespace Alnenix.SecureLockdown.Utilities
 
                 PolFile file = new PolFile();
                 file.LoadFile(_lgpPath);
-                int gpListCount = getGPListCount(keyTempStart2);
+                int gpListCount = getGPListCount(startupURLsKey);
 
                 if (gpListCount > 0)
                 {
                     // Earlier start-page entries are assumed to be numbered 1..count under this
                     // key.
                     for (int i = 0; i < gpListCount; i++)
-                        file.DeleteValue(keyTempStart2, (i + 1).ToString());
+                        file.DeleteValue(startupURLsKey, (i + 1).ToString());
                 }
 
                 // RestoreOnStartup is removed together with the URL list, and written again below
                 // only when URLs exist.
-                file.DeleteValue(keyTempStart1, "RestoreOnStartup");
+                file.DeleteValue(chromePoliciesKey, "RestoreOnStartup");
                 file.SaveFile(_lgpPath);
             }
             catch (Exception e)
@@ -1651,12 +1651,12 @@ namespace Alnenix.SecureLockdown.Utilities
                     // event 1912.
                     urlString = RegkeyHKCUSettings.GetValue((i + 1).ToString()).ToString();
                     extEntryValue = urlString;
-                    file.SetStringValue(keyTempStart2, (i + 1).ToString(), extEntryValue);
+                    file.SetStringValue(startupURLsKey, (i + 1).ToString(), extEntryValue);
                  }
                  urlCount++;
 
                  // Value 4 makes Chrome open the RestoreOnStartupURLs list at startup.
-                 file.SetDWORDValue(keyTempStart1, "RestoreOnStartup", 4);
+                 file.SetDWORDValue(chromePoliciesKey, "RestoreOnStartup", 4);
 
                 file.LoadFile(_lgpPath);
                 file.SaveFile(_lgpPath);
