@@ -1682,9 +1682,9 @@ namespace Alnenix.SecureLockdown.Utilities
 
         private void setChromeDesktopMode()
         {
-            var keyTemp5 = @"Software\Google\Chrome\Metro";
+            var metroKey = @"Software\Google\Chrome\Metro";
 
-            RegistryKey regKey = Registry.CurrentUser.CreateSubKey(keyTemp5);
+            RegistryKey regKey = Registry.CurrentUser.CreateSubKey(metroKey);
             regKey.SetValue("launch_mode", 0, RegistryValueKind.DWord);
             regKey.Close();
         }
@@ -2265,14 +2265,14 @@ namespace Alnenix.SecureLockdown.Utilities
         {
             List<PolEntry> extEntryList = new List<PolEntry>();
 
-            string extTemp = @"Software\Alnenix\" + _AppName + @"\ChromeLockdownOpts\Extensions";
+            string extensionsKey = @"Software\Alnenix\" + _AppName + @"\ChromeLockdownOpts\Extensions";
 
 
-            if (General.IsHKCURegkeyExist(extTemp))
+            if (General.IsHKCURegkeyExist(extensionsKey))
             {
                 // ExtCount bounds the scan. Missing numbered values (null) are skipped, not
                 // treated as the end.
-                int maxRetrieveCount = General.GetRegVal<int>(extTemp, @"ExtCount");
+                int maxRetrieveCount = General.GetRegVal<int>(extensionsKey, @"ExtCount");
                 int extensionCount = 0;
                 if (maxRetrieveCount > 0)
                 {
@@ -2284,7 +2284,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
                     for (int i = 0; i < maxRetrieveCount; i++)
                     {
-                        extEntryVal = General.GetRegVal<string>(extTemp, (i + 1).ToString());
+                        extEntryVal = General.GetRegVal<string>(extensionsKey, (i + 1).ToString());
                         if (extEntryVal != null)
                         {
                             indx1 = extEntryVal.IndexOf(";", 0);
