@@ -67,8 +67,8 @@ namespace Alnenix.SecureLockdown.Utilities
             return GetRegVal<string>(@"Software\Alnenix\" + SecureLockdownUtils.GetEdition(), valueName);
         }
 
-        // The processes of that name in the current user's session.
-        private static Process[] getCurrentUserProcesses(string name, bool currentUserOnly)
+        // The processes of that name; with currentUserOnly, only those in the current user's session.
+        private static Process[] getProcesses(string name, bool currentUserOnly)
         {
             int sessionId = Process.GetCurrentProcess().SessionId;
             return Process.GetProcessesByName(Path.GetFileNameWithoutExtension(name)).Where(p => !currentUserOnly || p.SessionId == sessionId).ToArray();
@@ -76,7 +76,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
         public static void KillCurrentUserProcess(string name)
         {
-            foreach (Process p in getCurrentUserProcesses(name, true))
+            foreach (Process p in getProcesses(name, true))
             {
                 try
                 {
@@ -94,13 +94,13 @@ namespace Alnenix.SecureLockdown.Utilities
         /// </summary>
         public static void CloseUserUIProcess(string exeName)
         {
-            foreach (Process p in getCurrentUserProcesses(exeName, true))
+            foreach (Process p in getProcesses(exeName, true))
                 p.CloseMainWindow();
         }
 
         public static bool isProcessRunning(string exeName, bool currentUserOnly)
         {
-            return getCurrentUserProcesses(exeName, currentUserOnly).Length > 0;
+            return getProcesses(exeName, currentUserOnly).Length > 0;
         }
 
         public static bool Is64Bit()
