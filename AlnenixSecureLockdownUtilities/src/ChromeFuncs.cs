@@ -439,7 +439,6 @@ namespace Alnenix.SecureLockdown.Utilities
             string keyTemp2 = @"Software\Policies\Google\Chrome\URLBlacklist";
             RegistryKey regKey = Registry.CurrentUser.CreateSubKey(keyTemp2);
 
-            General general = new General();
             int i = 0;
 
             // Both list copies in this class must stay identical and in the same order, because
@@ -907,14 +906,14 @@ namespace Alnenix.SecureLockdown.Utilities
                 return true;
 
             // Fix potential mistakes that may cause a Chrome startup error
-            string winErrReportPath = @"SOFTWARE\Google\Chrome\StabilityMetrics";
-            if (General.IsHKCURegkeyExist(winErrReportPath))
+            string stabilityMetricsPath = @"SOFTWARE\Google\Chrome\StabilityMetrics";
+            if (General.IsHKCURegkeyExist(stabilityMetricsPath))
             {
-                RegistryKey winErrReportKey = Registry.CurrentUser.CreateSubKey(winErrReportPath);
+                RegistryKey stabilityMetricsKey = Registry.CurrentUser.CreateSubKey(stabilityMetricsPath);
                 // Marks the last run as clean in the stability metrics, but only when that key
                 // already exists.
-                winErrReportKey.SetValue("user_experience_metrics.stability.exited_cleanly", 1, RegistryValueKind.DWord);
-                winErrReportKey.Close();
+                stabilityMetricsKey.SetValue("user_experience_metrics.stability.exited_cleanly", 1, RegistryValueKind.DWord);
+                stabilityMetricsKey.Close();
             }
 
             // 
@@ -962,15 +961,15 @@ namespace Alnenix.SecureLockdown.Utilities
             return true;
         }
 
-        private void cleanChromePreferenceFile(string folderPath)
+        private void cleanChromePreferenceFile(string preferenceFilePath)
         {
             eventLog.Source = "Secure Lockdown";
             string contents;
-            if (File.Exists(folderPath))
+            if (File.Exists(preferenceFilePath))
             {
                 try
                 {
-                    using (var streamReader = new StreamReader(folderPath))
+                    using (var streamReader = new StreamReader(preferenceFilePath))
                     {
                         contents = streamReader.ReadToEnd();
                     }
@@ -989,7 +988,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
                     try
                     {
-                        using (var streamWriter = new StreamWriter(folderPath))
+                        using (var streamWriter = new StreamWriter(preferenceFilePath))
                         {
                             streamWriter.Write(contents);
                             eventLog.WriteEntry("Chrome was shut down improperly. The Preference file was cleaned.", EventLogEntryType.Warning, 1196);
@@ -1010,7 +1009,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
                     try
                     {
-                        using (var streamWriter = new StreamWriter(folderPath))
+                        using (var streamWriter = new StreamWriter(preferenceFilePath))
                         {
                             streamWriter.Write(contents);
                             eventLog.WriteEntry("Chrome was shut down improperly. The Preference file was cleaned.", EventLogEntryType.Warning, 1198);
@@ -1051,10 +1050,10 @@ namespace Alnenix.SecureLockdown.Utilities
                 regKey.SetValue("4", "chrome://*", RegistryValueKind.String);
                 regKey.SetValue("5", "file://*", RegistryValueKind.String);
 
-                var keyTemp4 = @"Software\Policies\Google\Chrome\URLWhitelist";
+                var whitelistKey = @"Software\Policies\Google\Chrome\URLWhitelist";
                 string url = string.Empty;
 
-                RegistryKey regKey4 = Registry.CurrentUser.CreateSubKey(keyTemp4);
+                RegistryKey whitelistRegKey = Registry.CurrentUser.CreateSubKey(whitelistKey);
 
                 for (int i = 0; i < urlCount; i++)
                 {
@@ -1063,10 +1062,10 @@ namespace Alnenix.SecureLockdown.Utilities
                     url = RegkeyHKCUSettings.GetValue((i + 1).ToString()).ToString();
                     url = url.Replace("*.", string.Empty);
                     url = url.Replace("*", string.Empty);
-                    regKey4.SetValue((i + 1).ToString(), url, RegistryValueKind.String);
+                    whitelistRegKey.SetValue((i + 1).ToString(), url, RegistryValueKind.String);
                 }
                 regKey.Close();
-                regKey4.Close();
+                whitelistRegKey.Close();
             }
             catch
             {
@@ -1111,7 +1110,7 @@ namespace Alnenix.SecureLockdown.Utilities
                 file.SetStringValue(keyTemp, "4", "chrome://*");
                 file.SetStringValue(keyTemp, "5", "file://*");
 
-                var keyTemp4 = @"Software\Policies\Google\Chrome\URLWhitelist";
+                var whitelistKey = @"Software\Policies\Google\Chrome\URLWhitelist";
                 string url = string.Empty;
 
                 for (int i = 0; i < urlCount; i++)
@@ -1119,13 +1118,13 @@ namespace Alnenix.SecureLockdown.Utilities
                     url = RegkeyHKCUSettings.GetValue((i + 1).ToString()).ToString();
                     url = url.Replace("*.", string.Empty);
                     url = url.Replace("*", string.Empty);
-                    file.SetStringValue(keyTemp4, (i + 1).ToString(), url);
+                    file.SetStringValue(whitelistKey, (i + 1).ToString(), url);
                 }
 
                 // One extra whitelist entry is added at URLCount+1, and the returned count
                 // includes it so the caller's entries start after it.
                 urlCount++;
-                file.SetStringValue(keyTemp4, urlCount.ToString(), "chrome-extension://oakcfomieebeghjpaddodebohcmkalje/");
+                file.SetStringValue(whitelistKey, urlCount.ToString(), "chrome-extension://oakcfomieebeghjpaddodebohcmkalje/");
 
                 // Values are set first, then the file on disk is loaded, then saved. The result
                 // depends on how LoadFile combines the loaded entries with the ones already set.
@@ -1170,16 +1169,16 @@ namespace Alnenix.SecureLockdown.Utilities
                 // Removes the five block-all entries written by setChromeAllowedURLsOnWinHome.
                 regKey.DeleteValue("5", false);
 
-                var keyTemp4 = @"Software\Policies\Google\Chrome\URLWhitelist";
-                RegistryKey regKey4 = Registry.CurrentUser.CreateSubKey(keyTemp4);
+                var whitelistKey = @"Software\Policies\Google\Chrome\URLWhitelist";
+                RegistryKey whitelistRegKey = Registry.CurrentUser.CreateSubKey(whitelistKey);
                 // Deletes one value beyond URLCount so the extra whitelist entry written by the
                 // policy-file path is removed as well.
                 urlCount++;
                 for (int i = 0; i < urlCount; i++)
-                    regKey4.DeleteValue((i + 1).ToString(), false);
+                    whitelistRegKey.DeleteValue((i + 1).ToString(), false);
 
                 regKey.Close();
-                regKey4.Close();
+                whitelistRegKey.Close();
             }
             catch
             {
@@ -1400,11 +1399,11 @@ namespace Alnenix.SecureLockdown.Utilities
 
                 // The count is all entries under the forcelist key in the policy file, and values
                 // are assumed to be numbered 1..count.
-                int theLocalOrd = getGPListCount(keyTemp2);
+                int gpListCount = getGPListCount(keyTemp2);
 
-                if (theLocalOrd > 0)
+                if (gpListCount > 0)
                 {
-                    for (int i = 0; i < theLocalOrd; i++)
+                    for (int i = 0; i < gpListCount; i++)
                     {
                         if (!clearAll)
                         {
@@ -1521,9 +1520,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
         private bool extensionExistsInRegistry(string val)
         {
-            List<PolEntry> extEntryList = new List<PolEntry>();
-
-            extEntryList = GetChromeExtensionsListFromRegistry();
+            List<PolEntry> extEntryList = GetChromeExtensionsListFromRegistry();
 
             if (extEntryList != null)
             {
@@ -1592,8 +1589,8 @@ namespace Alnenix.SecureLockdown.Utilities
 
         private void setChromeHomePages()
         {
-            var keyTempStart1 = @"Software\Policies\Google\Chrome";
-            var keyTempStart2 = @"Software\Policies\Google\Chrome\RestoreOnStartupURLs";
+            var chromePoliciesKey = @"Software\Policies\Google\Chrome";
+            var startupURLsKey = @"Software\Policies\Google\Chrome\RestoreOnStartupURLs";
 
             // Delete all values
             try
@@ -1603,19 +1600,19 @@ namespace Alnenix.SecureLockdown.Utilities
 
                 PolFile file = new PolFile();
                 file.LoadFile(_lgpPath);
-                int theLocalOrd = getGPListCount(keyTempStart2);
+                int gpListCount = getGPListCount(startupURLsKey);
 
-                if (theLocalOrd > 0)
+                if (gpListCount > 0)
                 {
                     // Earlier start-page entries are assumed to be numbered 1..count under this
                     // key.
-                    for (int i = 0; i < theLocalOrd; i++)
-                        file.DeleteValue(keyTempStart2, (i + 1).ToString());
+                    for (int i = 0; i < gpListCount; i++)
+                        file.DeleteValue(startupURLsKey, (i + 1).ToString());
                 }
 
                 // RestoreOnStartup is removed together with the URL list, and written again below
                 // only when URLs exist.
-                file.DeleteValue(keyTempStart1, "RestoreOnStartup");
+                file.DeleteValue(chromePoliciesKey, "RestoreOnStartup");
                 file.SaveFile(_lgpPath);
             }
             catch (Exception e)
@@ -1654,12 +1651,12 @@ namespace Alnenix.SecureLockdown.Utilities
                     // event 1912.
                     urlString = RegkeyHKCUSettings.GetValue((i + 1).ToString()).ToString();
                     extEntryValue = urlString;
-                    file.SetStringValue(keyTempStart2, (i + 1).ToString(), extEntryValue);
+                    file.SetStringValue(startupURLsKey, (i + 1).ToString(), extEntryValue);
                  }
                  urlCount++;
 
                  // Value 4 makes Chrome open the RestoreOnStartupURLs list at startup.
-                 file.SetDWORDValue(keyTempStart1, "RestoreOnStartup", 4);
+                 file.SetDWORDValue(chromePoliciesKey, "RestoreOnStartup", 4);
 
                 file.LoadFile(_lgpPath);
                 file.SaveFile(_lgpPath);
@@ -1675,22 +1672,19 @@ namespace Alnenix.SecureLockdown.Utilities
 
         private int getGPListCount(string regKeyPath)
         {
-            int nRetVal = 0;
             PolFile file = new PolFile();
             file.LoadFile(_lgpPath);
             regKeyPath = regKeyPath.ToLower();
             // Key names are compared case-insensitively, since the policy file may hold them with
             // any casing.
-            nRetVal = file.Entries.Count(n => n.KeyName.ToLower() == regKeyPath);
-
-            return nRetVal;
+            return file.Entries.Count(n => n.KeyName.ToLower() == regKeyPath);
         }
 
         private void setChromeDesktopMode()
         {
-            var keyTemp5 = @"Software\Google\Chrome\Metro";
+            var metroKey = @"Software\Google\Chrome\Metro";
 
-            RegistryKey regKey = Registry.CurrentUser.CreateSubKey(keyTemp5);
+            RegistryKey regKey = Registry.CurrentUser.CreateSubKey(metroKey);
             regKey.SetValue("launch_mode", 0, RegistryValueKind.DWord);
             regKey.Close();
         }
@@ -1983,23 +1977,23 @@ namespace Alnenix.SecureLockdown.Utilities
 
                 try
                 {
-                    AppListRoot myList;
-                    Profile profileTemp;
+                    AppListRoot localState;
+                    Profile profile;
 
-                    myList = JsonConvert.DeserializeObject<AppListRoot>(File.ReadAllText(localStateFilePath));
+                    localState = JsonConvert.DeserializeObject<AppListRoot>(File.ReadAllText(localStateFilePath));
                     // Profile lookup order: profile.last_used, then app_list.profile, then the
                     // first of last_active_profiles. "Default" is used when none of them is set.
-                    profileTemp = myList.profile;
+                    profile = localState.profile;
 
                     // A missing section or list is passed over.
-                    if (!String.IsNullOrEmpty(profileTemp?.last_used))
-                        return defaultChromeProfileName = profileTemp.last_used;
+                    if (!String.IsNullOrEmpty(profile?.last_used))
+                        return defaultChromeProfileName = profile.last_used;
                     
-                    if (!String.IsNullOrEmpty(myList.app_list?.profile))
-                        return defaultChromeProfileName = myList.app_list.profile;
+                    if (!String.IsNullOrEmpty(localState.app_list?.profile))
+                        return defaultChromeProfileName = localState.app_list.profile;
                     
-                    if (!String.IsNullOrEmpty(profileTemp?.last_active_profiles?[0]))
-                        return defaultChromeProfileName = profileTemp.last_active_profiles[0];
+                    if (!String.IsNullOrEmpty(profile?.last_active_profiles?[0]))
+                        return defaultChromeProfileName = profile.last_active_profiles[0];
                 }
                 catch (NullReferenceException)
                 {
@@ -2043,20 +2037,19 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 try
                 {
-                    List<string> extFolders = new List<string>();
-                    extFolders = getChromeAppFolders(chromeExtensionsPath);
+                    List<string> extFolders = getChromeAppFolders(chromeExtensionsPath);
 
                     if (extFolders.Count > 0)
                     {
                         for (int i = 0; i < extFolders.Count; i++)
                         {
-                            var files = new DirectoryInfo(extFolders[i].ToString()).GetFiles("manifest.json", SearchOption.AllDirectories);
+                            var files = new DirectoryInfo(extFolders[i]).GetFiles("manifest.json", SearchOption.AllDirectories);
                             List<ChromeAppManifestFiles> appManifestFilesTempList = new List<ChromeAppManifestFiles>();
                             for (int j = 0; j < files.Count(); j++)
                             {
                                 // ExtID is the extension folder's name, which is the extension's
                                 // ID.
-                                appManifestFilesTempList.Add(new ChromeAppManifestFiles { ExtID = new DirectoryInfo(extFolders[i].ToString()).Name, ProfileName = chromeCurrentProfileName, FolderPath = files[j].FullName, CreatedDate = files[j].CreationTime });
+                                appManifestFilesTempList.Add(new ChromeAppManifestFiles { ExtID = new DirectoryInfo(extFolders[i]).Name, ProfileName = chromeCurrentProfileName, FolderPath = files[j].FullName, CreatedDate = files[j].CreationTime });
                             }
                             // Most recent manifest file
                             if (files.Count() > 0)
@@ -2272,14 +2265,14 @@ namespace Alnenix.SecureLockdown.Utilities
         {
             List<PolEntry> extEntryList = new List<PolEntry>();
 
-            string extTemp = @"Software\Alnenix\" + _AppName + @"\ChromeLockdownOpts\Extensions";
+            string extensionsKey = @"Software\Alnenix\" + _AppName + @"\ChromeLockdownOpts\Extensions";
 
 
-            if (General.IsHKCURegkeyExist(extTemp))
+            if (General.IsHKCURegkeyExist(extensionsKey))
             {
                 // ExtCount bounds the scan. Missing numbered values (null) are skipped, not
                 // treated as the end.
-                int maxRetrieveCount = General.GetRegVal<int>(extTemp, @"ExtCount");
+                int maxRetrieveCount = General.GetRegVal<int>(extensionsKey, @"ExtCount");
                 int extensionCount = 0;
                 if (maxRetrieveCount > 0)
                 {
@@ -2291,7 +2284,7 @@ namespace Alnenix.SecureLockdown.Utilities
 
                     for (int i = 0; i < maxRetrieveCount; i++)
                     {
-                        extEntryVal = General.GetRegVal<string>(extTemp, (i + 1).ToString());
+                        extEntryVal = General.GetRegVal<string>(extensionsKey, (i + 1).ToString());
                         if (extEntryVal != null)
                         {
                             indx1 = extEntryVal.IndexOf(";", 0);
@@ -2560,43 +2553,43 @@ namespace Alnenix.SecureLockdown.Utilities
             {
                 // The file is parsed as untyped JSON so that all other preferences are written
                 // back unchanged.
-                dynamic myList = JsonConvert.DeserializeObject(File.ReadAllText(chromePreferenceFilePath));
+                dynamic preferences = JsonConvert.DeserializeObject(File.ReadAllText(chromePreferenceFilePath));
 
                 if (chromeHomepageString != string.Empty)
                 {
-                    myList["homepage_is_newtabpage"] = false;
-                    myList["homepage"] = chromeHomepageString;
+                    preferences["homepage_is_newtabpage"] = false;
+                    preferences["homepage"] = chromeHomepageString;
                 }
 
                 if (chromeHomepageStatus)
                 {
                     if (allHompageEntries != null && allHompageEntries.Count > 0)
                     {
-                        JArray myJarray = new JArray(allHompageEntries.ToArray());
+                        JArray startupUrls = new JArray(allHompageEntries.ToArray());
 
-                        if (myList["session"] == null)
+                        if (preferences["session"] == null)
                         {
                             // Without a session section, one is created with restore_on_startup 4
                             // (open the URL list) and the start pages.
-                            myList["session"] = new JObject(new JProperty("restore_on_startup", 4), new JProperty("startup_urls", new JArray(myJarray)));
+                            preferences["session"] = new JObject(new JProperty("restore_on_startup", 4), new JProperty("startup_urls", new JArray(startupUrls)));
                         }
-                        else if (myList["session"]["startup_urls"] == null)
+                        else if (preferences["session"]["startup_urls"] == null)
                         {
                             // A session section without startup_urls gets the start pages as its
                             // list.
-                            myList["session"]["startup_urls"] = myJarray;
+                            preferences["session"]["startup_urls"] = startupUrls;
                         }
                         else
                         {
                             // Replace swaps the whole startup_urls array instead of appending.
-                            myList["session"]["startup_urls"].Merge(myJarray, new JsonMergeSettings
+                            preferences["session"]["startup_urls"].Merge(startupUrls, new JsonMergeSettings
                             {
                                 MergeArrayHandling = MergeArrayHandling.Replace
                             });
                         }
                     }
                 }
-                var text = JsonConvert.SerializeObject(myList);
+                var text = JsonConvert.SerializeObject(preferences);
                 // The file is rewritten compactly, so it must not be open in a running Chrome that
                 // will overwrite it.
                 File.WriteAllText(chromePreferenceFilePath, text);

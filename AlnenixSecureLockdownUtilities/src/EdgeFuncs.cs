@@ -138,7 +138,7 @@ namespace Alnenix.SecureLockdown.Utilities
                 }
 
                 RegistryKey cuPoliciesMainKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Policies\\Microsoft\\Edge");
-                RegistryKey cuPoliciesF12Key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\Main");
+                RegistryKey cuMicrosoftEdgeMainKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\Main");
                 RegistryKey cuPrivacyPolKey = Registry.CurrentUser.CreateSubKey("Software\\Policies\\Microsoft\\MicrosoftEdge\\Privacy");
                 RegistryKey cuSearchScopesKey = Registry.CurrentUser.CreateSubKey("Software\\Policies\\Microsoft\\MicrosoftEdge\\SearchScopes");
 
@@ -172,14 +172,14 @@ namespace Alnenix.SecureLockdown.Utilities
                 if (General.GetRegVal<bool>(_slKey, "NoInPrivateMode"))
                 {
                     cuPoliciesMainKey.SetValue("InPrivateModeAvailability", 1, RegistryValueKind.DWord);
-                    cuPoliciesF12Key.SetValue("AllowInPrivate", 0, RegistryValueKind.DWord);
+                    cuMicrosoftEdgeMainKey.SetValue("AllowInPrivate", 0, RegistryValueKind.DWord);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoAutoFill"))
-                    cuPoliciesF12Key.SetValue("Use FormSuggest", 0, RegistryValueKind.DWord);
+                    cuMicrosoftEdgeMainKey.SetValue("Use FormSuggest", 0, RegistryValueKind.DWord);
 
                 if (General.GetRegVal<bool>(_slKey, "NoHistory"))
-                    cuPoliciesF12Key.SetValue("AllowSavingHistory", 0, RegistryValueKind.DWord);
+                    cuMicrosoftEdgeMainKey.SetValue("AllowSavingHistory", 0, RegistryValueKind.DWord);
 
                 if (General.GetRegVal<bool>(_slKey, "ResetEdge"))
                 {
@@ -247,7 +247,7 @@ namespace Alnenix.SecureLockdown.Utilities
                 // The keys are closed only after the URL lists are written. An exception above
                 // leaves them open.
                 cuPoliciesMainKey.Close();
-                cuPoliciesF12Key.Close();
+                cuMicrosoftEdgeMainKey.Close();
                 cuPrivacyPolKey.Close();
                 cuSearchScopesKey.Close();
             }
@@ -342,119 +342,119 @@ namespace Alnenix.SecureLockdown.Utilities
                 return;
             }
 
-            string _PolKeyString1 = "SOFTWARE\\Policies\\Microsoft\\Edge";
-            string _PolKeyString2 = "SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\F12";
-            string _PolKeyString3 = "SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\Main";
-            string _PolKeyString4 = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Privacy";
-            string _PolKeyString5 = "Software\\Policies\\Microsoft\\MicrosoftEdge\\SearchScopes";
-            string _PolKeyString6 = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Internet Settings";
-            string _PolKeyString7 = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Extensions";
+            string _PolKeyEdge = "SOFTWARE\\Policies\\Microsoft\\Edge";
+            string _PolKeyF12 = "SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\F12";
+            string _PolKeyMain = "SOFTWARE\\Policies\\Microsoft\\MicrosoftEdge\\Main";
+            string _PolKeyPrivacy = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Privacy";
+            string _PolKeySearchScopes = "Software\\Policies\\Microsoft\\MicrosoftEdge\\SearchScopes";
+            string _PolKeyInternetSettings = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Internet Settings";
+            string _PolKeyExtensions = "Software\\Policies\\Microsoft\\MicrosoftEdge\\Extensions";
 
             // The DWORD values are queued on this object first. The file is then loaded and saved
             // in one go at the end of the enable branch.
-            PolFile polMachine = new PolFile();
+            PolFile polFile = new PolFile();
 
             if (state == "enable")
             {
                 // Developer tools are set in both the MicrosoftEdge\F12 key and the Edge key.
-                polMachine.SetDWORDValue(_PolKeyString2, "AllowDeveloperTools", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "DeveloperToolsAvailability", 2);
-                polMachine.SetDWORDValue(_PolKeyString1, "DisableScreenshots", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "BackgroundModeEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "BrowserGuestModeEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "BrowserAddProfileEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "BlockExternalExtensions", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "WebCaptureEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "EdgeCollectionsEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "UserFeedbackAllowed", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "ConfigureShare", 1);
-                polMachine.SetDWORDValue(_PolKeyString1, "FamilySafetySettingsEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "MathSolverEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "EnableMediaRouter", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "PinningWizardAllowed", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "TaskManagerEndProcessEnabled", 0);
-                polMachine.SetDWORDValue(_PolKeyString1, "SmartScreenEnabled", 1);
+                polFile.SetDWORDValue(_PolKeyF12, "AllowDeveloperTools", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "DeveloperToolsAvailability", 2);
+                polFile.SetDWORDValue(_PolKeyEdge, "DisableScreenshots", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "BackgroundModeEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "BrowserGuestModeEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "BrowserAddProfileEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "BlockExternalExtensions", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "WebCaptureEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "EdgeCollectionsEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "UserFeedbackAllowed", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "ConfigureShare", 1);
+                polFile.SetDWORDValue(_PolKeyEdge, "FamilySafetySettingsEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "MathSolverEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "EnableMediaRouter", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "PinningWizardAllowed", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "TaskManagerEndProcessEnabled", 0);
+                polFile.SetDWORDValue(_PolKeyEdge, "SmartScreenEnabled", 1);
 
                 if (General.GetRegVal<bool>(_slKey, "InPrivateMode") && !General.GetRegVal<bool>(_slKey, "KioskPublicMode"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString1, "InPrivateModeAvailability", 2);
-                    polMachine.SetDWORDValue(_PolKeyString1, "ForceEphemeralProfiles", 1);
+                    polFile.SetDWORDValue(_PolKeyEdge, "InPrivateModeAvailability", 2);
+                    polFile.SetDWORDValue(_PolKeyEdge, "ForceEphemeralProfiles", 1);
                 }
 
                 // Runs after the InPrivate block, so availability 1 wins when both options are
                 // saved.
                 if (General.GetRegVal<bool>(_slKey, "NoInPrivateMode"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString1, "InPrivateModeAvailability", 1);
-                    polMachine.SetDWORDValue(_PolKeyString3, "AllowInPrivate", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "InPrivateModeAvailability", 1);
+                    polFile.SetDWORDValue(_PolKeyMain, "AllowInPrivate", 0);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoAutoFill"))
-                    polMachine.SetDWORDValue(_PolKeyString3, "Use FormSuggest", 0);
+                    polFile.SetDWORDValue(_PolKeyMain, "Use FormSuggest", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoHistory"))
-                    polMachine.SetDWORDValue(_PolKeyString3, "AllowSavingHistory", 0);
+                    polFile.SetDWORDValue(_PolKeyMain, "AllowSavingHistory", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "ResetEdge"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString4, "ClearBrowsingHistoryOnExit", 1);
-                    polMachine.SetDWORDValue(_PolKeyString1, "ClearBrowsingDataOnExit", 1);
-                    polMachine.SetDWORDValue(_PolKeyString1, "KioskDeleteDownloadsOnExit", 1);
+                    polFile.SetDWORDValue(_PolKeyPrivacy, "ClearBrowsingHistoryOnExit", 1);
+                    polFile.SetDWORDValue(_PolKeyEdge, "ClearBrowsingDataOnExit", 1);
+                    polFile.SetDWORDValue(_PolKeyEdge, "KioskDeleteDownloadsOnExit", 1);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoExtensions"))
-                    polMachine.SetDWORDValue(_PolKeyString7, "ExtensionsEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyExtensions, "ExtensionsEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoOpenDialog"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "AllowFileSelectionDialogs", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "AllowFileSelectionDialogs", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoPrinting"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "PrintingEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "PrintingEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoDownloads"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "DownloadRestrictions", 3);
+                    polFile.SetDWORDValue(_PolKeyEdge, "DownloadRestrictions", 3);
 
                 if (General.GetRegVal<bool>(_slKey, "SafeBrowsing"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString1, "ForceBingSafeSearch", 2);
-                    polMachine.SetDWORDValue(_PolKeyString1, "ForceGoogleSafeSearch", 1);
+                    polFile.SetDWORDValue(_PolKeyEdge, "ForceBingSafeSearch", 2);
+                    polFile.SetDWORDValue(_PolKeyEdge, "ForceGoogleSafeSearch", 1);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "NoSavePasswords"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "PasswordManagerEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "PasswordManagerEnabled", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoEdgeLogin"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "BrowserSignin", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "BrowserSignin", 0);
 
                 if (General.GetRegVal<bool>(_slKey, "NoAddressBarSearch"))
                 {
-                    polMachine.SetDWORDValue(_PolKeyString5, "ShowSearchSuggestionsGlobal", 0);
-                    polMachine.SetDWORDValue(_PolKeyString1, "AddressBarMicrosoftSearchInBingProviderEnabled", 0);
-                    polMachine.SetDWORDValue(_PolKeyString1, "SearchSuggestEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeySearchScopes, "ShowSearchSuggestionsGlobal", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "AddressBarMicrosoftSearchInBingProviderEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "SearchSuggestEnabled", 0);
                 }
 
                 if (General.GetRegVal<bool>(_slKey, "KioskPublicMode") && General.GetRegVal<bool>(_slKey, "NoEditAddressBar"))
-                    polMachine.SetDWORDValue(_PolKeyString1, "KioskAddressBarEditingEnabled", 0);
+                    polFile.SetDWORDValue(_PolKeyEdge, "KioskAddressBarEditingEnabled", 0);
 
                 if (!General.GetRegVal<bool>(_slKey, "KioskMode"))
                 {
                     if (General.GetRegVal<bool>(_slKey, "NoFullscreen"))
-                        polMachine.SetDWORDValue(_PolKeyString1, "FullscreenAllowed", 0);
+                        polFile.SetDWORDValue(_PolKeyEdge, "FullscreenAllowed", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoFavoritesBar"))
-                        polMachine.SetDWORDValue(_PolKeyString1, "FavoritesBarEnabled", 0);
+                        polFile.SetDWORDValue(_PolKeyEdge, "FavoritesBarEnabled", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoEditFavorites"))
-                        polMachine.SetDWORDValue(_PolKeyString1, "EditFavoritesEnabled", 0);
+                        polFile.SetDWORDValue(_PolKeyEdge, "EditFavoritesEnabled", 0);
 
                     if (General.GetRegVal<bool>(_slKey, "NoHomeButton"))
-                        polMachine.SetDWORDValue(_PolKeyString1, "ShowHomeButton", 0);
+                        polFile.SetDWORDValue(_PolKeyEdge, "ShowHomeButton", 0);
                 }
 
                 // The file is saved here, before the URL lists are added. Each list method below
                 // loads and saves the file again on its own.
-                polMachine.LoadFile(_lgpPath);
-                polMachine.SaveFile(_lgpPath);
+                polFile.LoadFile(_lgpPath);
+                polFile.SaveFile(_lgpPath);
 
                 // The order matters as on Home. The base list writes first, and its returned count
                 // is where the extra entries start.
@@ -498,12 +498,12 @@ namespace Alnenix.SecureLockdown.Utilities
                     return 0;
 
                 string _blocklistPolKey = "Software\\Policies\\Microsoft\\Edge\\URLBlocklist";
-                PolFile poluName = new PolFile();
-                poluName.SetStringValue(_blocklistPolKey, "1", "http://*");
-                poluName.SetStringValue(_blocklistPolKey, "2", "https://*");
-                poluName.SetStringValue(_blocklistPolKey, "3", "ftp://*");
-                poluName.SetStringValue(_blocklistPolKey, "4", "edge://*");
-                poluName.SetStringValue(_blocklistPolKey, "5", "file://*");
+                PolFile polFile = new PolFile();
+                polFile.SetStringValue(_blocklistPolKey, "1", "http://*");
+                polFile.SetStringValue(_blocklistPolKey, "2", "https://*");
+                polFile.SetStringValue(_blocklistPolKey, "3", "ftp://*");
+                polFile.SetStringValue(_blocklistPolKey, "4", "edge://*");
+                polFile.SetStringValue(_blocklistPolKey, "5", "file://*");
 
                 string _allowedListPolKey = "Software\\Policies\\Microsoft\\Edge\\URLAllowlist";
                 string _edgeURL = string.Empty;
@@ -513,11 +513,11 @@ namespace Alnenix.SecureLockdown.Utilities
                     _edgeURL = _edgeURL.Replace("*.", string.Empty);
                     _edgeURL = _edgeURL.Replace("*", string.Empty);
 
-                    poluName.SetStringValue(_allowedListPolKey, (i + 1).ToString(), _edgeURL);
+                    polFile.SetStringValue(_allowedListPolKey, (i + 1).ToString(), _edgeURL);
                 }
 
-                poluName.LoadFile(_lgpPath);
-                poluName.SaveFile(_lgpPath);
+                polFile.LoadFile(_lgpPath);
+                polFile.SaveFile(_lgpPath);
             }
             catch
             {
@@ -541,7 +541,6 @@ namespace Alnenix.SecureLockdown.Utilities
             string _blockListWHKey = "Software\\Policies\\Microsoft\\Edge\\URLBlocklist";
             RegistryKey _eBlockListKey = Registry.CurrentUser.CreateSubKey(_blockListWHKey);
 
-            General _gen = new General();
             int _count = 0;
 
             // Each entry's position sets its value name: index 0 is "1". Inserting or reordering
@@ -839,11 +838,11 @@ namespace Alnenix.SecureLockdown.Utilities
                 PolFile polFile = new PolFile();
                 polFile.LoadFile(_lgpPath);
 
-                int _g1Len = polFile.Entries.Count;
+                int _fileEntriesLen = polFile.Entries.Count;
                 int _blockListLen = 5;
 
-                int _allowListLen = _g1Len - _blockListLen;
-                int _rootKeysLen = _g1Len + _blockListLen;
+                int _allowListLen = _fileEntriesLen - _blockListLen;
+                int _rootKeysLen = _fileEntriesLen + _blockListLen;
 
                 for (int i = 0; i < _blockListLen; i++)
                     polFile.DeleteValue(_blockListRootKey, (i + 1).ToString());
@@ -870,8 +869,8 @@ namespace Alnenix.SecureLockdown.Utilities
         {
             string _blockListRootKey = "Software\\Policies\\Microsoft\\Edge\\URLBlocklist";
 
-            PolFile poluName = new PolFile();
-            poluName.LoadFile(_lgpPath);
+            PolFile polFile = new PolFile();
+            polFile.LoadFile(_lgpPath);
 
             int i = 0;
             // The order sets the value names, as in the Home copy of this list. The two lists must
@@ -895,12 +894,12 @@ namespace Alnenix.SecureLockdown.Utilities
 
             while (i < edgeURLs.Length)
             {
-                poluName.SetStringValue(_blockListRootKey, (i + 1).ToString(), edgeURLs[i]);
+                polFile.SetStringValue(_blockListRootKey, (i + 1).ToString(), edgeURLs[i]);
                 i++;
             }
 
-            poluName.SaveFile(_lgpPath);
-            return poluName.Entries.Count;
+            polFile.SaveFile(_lgpPath);
+            return polFile.Entries.Count;
         }
 
         /// <summary>
@@ -909,16 +908,16 @@ namespace Alnenix.SecureLockdown.Utilities
         /// </summary>
         private void DeleteGPEntries()
         {
-            PolFile poluName = new PolFile();
+            PolFile polFile = new PolFile();
 
-            poluName.LoadFile(_lgpPath);
+            polFile.LoadFile(_lgpPath);
             
-            foreach (Alnenix.LGP.PolEntry p in poluName.Entries)
+            foreach (Alnenix.LGP.PolEntry p in polFile.Entries)
             {
-                poluName.DeleteValue(p.KeyName, p.ValueName);
+                polFile.DeleteValue(p.KeyName, p.ValueName);
             }
 
-            poluName.SaveFile(_lgpPath);
+            polFile.SaveFile(_lgpPath);
         }
 
         /// <summary>
